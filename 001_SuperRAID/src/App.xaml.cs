@@ -77,7 +77,7 @@ namespace SuperRAID
                     EventLogManager.Instance.WriteEntry("Mainwindow RestartService");
 
                     ServiceClient serviceClient = new ServiceClient("SuperRAIDSvc");
-                    serviceClient.Execute(ServiceCommand.RestartService);
+                    serviceClient.Execute(ServiceCommand.CheckSystemIntegrity);
 
                     TimeSpan startTime, endTime;
                     DateTime timeNow = DateTime.Now;
@@ -129,6 +129,27 @@ namespace SuperRAID
 
         protected override void OnExit(ExitEventArgs e)
         {
+            // Settings are saved before the manager is disposed.
+            SettingsManager.Instance.Save();
+            SettingsManager.Instance.Dispose();
+
+            // Failure to stop Acorn is only logged, and Clearn always runs, so exit still reaches
+            // base.OnExit.
+            try
+            {
+                Acorn.Kill();
+                Acorn.WaitForExit(2000);
+
+            }
+            catch(Exception ex)
+            {
+                EventLogManager.Instance.WriteEntry(ex.ToString());
+            }
+            finally
+            {
+                Acorn.Clearn();
+            }
+
             _mutex.Close();
             base.OnExit(e);
         }

@@ -418,11 +418,11 @@ namespace SuperRAID
         private bool CheckRegIRST()
         {            
             string key = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{3D073343-CEEB-4ce7-85AC-A69A7631B5D6}";
-            RegistryKey rkInstaller = Registry.LocalMachine.OpenSubKey(key);
+            RegistryKey rkInstaller = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(key);
             if (rkInstaller == null)
             {
                 key = @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{3D073343-CEEB-4ce7-85AC-A69A7631B5D6}";
-                rkInstaller = Registry.LocalMachine.OpenSubKey(key);
+                rkInstaller = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(key);
             }
              
             if (rkInstaller != null)
@@ -464,7 +464,7 @@ namespace SuperRAID
         {
             RegistryKey rkInstaller = null;
             // Only the existence of the key is checked, in the process's default registry view.
-            rkInstaller = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Intel\Intel Smart Connect Technology");
+            rkInstaller = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Intel\Intel Smart Connect Technology");
             if (rkInstaller != null)
             {
                 return true;

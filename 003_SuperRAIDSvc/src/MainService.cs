@@ -115,11 +115,11 @@ namespace SuperRAIDSvc
                     case ServiceCommand.RunOnceSetupRST:
                         {
                             EventLogManager.Instance.WriteEntry("MainService RunOnceSetupRST");
-                            RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true);
+                            RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true);
                             // When the native RunOnce key cannot be opened for writing, the
                             // Wow6432Node key is used instead.
                             if (rk == null)
-                                rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\RunOnce", true);
+                                rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\RunOnce", true);
                             string path = string.Format("{0}\\Program1.exe", SettingsManager.Instance.GetCurrentDirectory());
                             rk.SetValue("SetupRST", path, RegistryValueKind.String);
                             rk.Flush();
@@ -431,7 +431,7 @@ namespace SuperRAIDSvc
             string isChanged = GetString("SATA Mode", "Current", "");
             if (isChanged == "RAID Mode")
             {                
-                if (AccelerateInformation.GetCurrentState() == AccelerateInformation.State.Started)
+                if (AccelerateInformation.GetCurrentState() == AccelerateInformation.State.Enable)
                 {
                     WriteValue("SRT enablement", "Status", 1);
                 }

@@ -22,7 +22,7 @@ namespace SuperRAID.Common
 
             String strKeySubEx = @"SYSTEM\\CurrentControlSet\\services\\mssmbios\\Data";
 
-            RegistryKey subBaseEx = Registry.LocalMachine.OpenSubKey(strKeySubEx);
+            RegistryKey subBaseEx = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(strKeySubEx);
             if (subBaseEx != null)
             {
                 Byte[] rBytesEx;
@@ -80,7 +80,7 @@ namespace SuperRAID.Common
 
             String strKeySub = @"SYSTEM\\CurrentControlSet\\services\\mssmbios\\Data";
 
-            RegistryKey subBase = Registry.LocalMachine.OpenSubKey(strKeySub);
+            RegistryKey subBase = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(strKeySub);
             if (subBase != null)
             {
                 Byte[] rBytes;

@@ -73,12 +73,12 @@ namespace SuperRAID.Common
             }
         }
 
-        public string[] GetValue(string strDataName, out string strCurrentSetting, string strTitle, bool number, bool boot)
+        public string[] GetValue(string strDataName, out string strCurrentSetting, string strTitle, bool number = true, bool boot = false)
         {
             return GetBIOS(_Handle, strDataName, out strCurrentSetting, strTitle, number, boot);
         }
 
-        public void SetValue(string strDataName, string strValue, string strTitle, bool number, bool boot)
+        public void SetValue(string strDataName, string strValue, string strTitle, bool number = true, bool boot = false)
         {
             SetBIOS(_Handle, strDataName, strValue, strTitle, number, boot);
         }

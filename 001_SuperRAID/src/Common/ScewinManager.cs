@@ -1,5 +1,4 @@
 using System.Management;
-using SuperRAID.Errors;
 
 namespace SuperRAID.Common
 {

@@ -40,9 +40,9 @@ namespace SuperRAID.Common
             //Log who call me
             EventLogManager.Instance.WriteEntry(command.ToString());
 
-            // Only the listed commands are sent. Any other ServiceCommand is logged above but
-            // sends nothing. The log entry is written before sending, so it appears even if the
-            // send throws.
+            // Every command is sent: the listed ones by their own case, any other by the default
+            // case. The log entry is written before sending, so it appears even if the send
+            // throws.
             switch (command)
             {
                 case ServiceCommand.RSTEnable:
@@ -86,8 +86,12 @@ namespace SuperRAID.Common
                     break;
 
                 //int 型要做 cast。  
-                case ServiceCommand.RestartService:
-                    _serviceController.ExecuteCommand((int)ServiceCommand.RestartService);
+                case ServiceCommand.CheckSystemIntegrity:
+                    _serviceController.ExecuteCommand((int)ServiceCommand.CheckSystemIntegrity);
+                    break;
+
+                default:
+                    _serviceController.ExecuteCommand((int)command);
                     break;
             }
         }

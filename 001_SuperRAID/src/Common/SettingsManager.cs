@@ -9,6 +9,7 @@ namespace SuperRAID.Common
 	public class SettingsManager
 	{
 		private string _WorkDir;
+		private RegistryKey _Key;
 		
 		public static SettingsManager Instance
 		{
@@ -31,14 +32,15 @@ namespace SuperRAID.Common
 		{
 			// The native key is tried first, then the Wow6432Node view. If neither exists,
 			// construction throws.
-			var key = Registry.LocalMachine.OpenSubKey(string.Format("SOFTWARE\\PELRAVEL\\Smart Utilities"));
+			var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(string.Format("SOFTWARE\\PELRAVEL\\Smart Utilities"));
 			if (key == null)
 			{
-				key = Registry.LocalMachine.OpenSubKey(string.Format("SOFTWARE\\Wow6432Node\\PELRAVEL\\Smart Utilities"));
+				key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(string.Format("SOFTWARE\\Wow6432Node\\PELRAVEL\\Smart Utilities"));
 				if (key == null)
 					throw new Exception("The system cannot find the file specified.");
 			}
 			_WorkDir = (string)key.GetValue("WorkDir", "");
+			_Key = key;
 			// A missing or empty WorkDir falls back to the process current directory.
 			if (_WorkDir == "")
 				_WorkDir = Directory.GetCurrentDirectory();
@@ -51,6 +53,23 @@ namespace SuperRAID.Common
 
 			// WorkDir is written back to the file on every construction.
 			ini.WriteValue("RST", "WorkDir", _WorkDir);
+		}
+
+		/// <summary>
+		/// Writes WorkDir back to SuperRAID.cfg, as construction does.
+		/// </summary>
+		public void Save()
+		{
+			var ini = new SuperRAID.Utilities.IniFile(string.Format("{0}\\SuperRAID.cfg", _WorkDir));
+			ini.WriteValue("RST", "WorkDir", _WorkDir);
+		}
+
+		/// <summary>
+		/// Closes the registry key the work folder was read from.
+		/// </summary>
+		public void Dispose()
+		{
+			_Key.Close();
 		}
 
 		public string GetCurrentDirectory()

@@ -3,7 +3,6 @@ using SuperRAID.Setup;
 using SuperRAID.Log;
 using SuperRAID.IRST;
 using SuperRAID.ISRT;
-using RAID;
 
 namespace SuperRAID.Device
 {

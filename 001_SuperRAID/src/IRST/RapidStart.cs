@@ -233,7 +233,7 @@ namespace SuperRAID.IRST
 		{
 			// True only if this exact instance key exists.
 			string str = @"SYSTEM\CurrentControlSet\Enum\ACPI\INT3392\2&daba3ff&1";
-			RegistryKey indKey = Registry.LocalMachine.OpenSubKey(str);
+			RegistryKey indKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(str);
 
 			if (indKey != null) {
 				return true;

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using Microsoft.Win32;
 using SuperRAID.Common;
-using SuperRAID.Errors;
 
 namespace SuperRAID.ISCT
 {

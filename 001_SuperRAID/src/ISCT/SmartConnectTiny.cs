@@ -13,13 +13,13 @@ namespace SuperRAID.ISCT
         public override void BiosEnable(Scewin scewin)
         {
             ServiceClient sc = new ServiceClient("SuperRAIDSvc");
-            sc.Execute(ServiceCommand.SCTEnable);
+            sc.Execute(ServiceCommand.ISCTEnable);
         }
 
         public override void GuiEnable()
         {
             ServiceClient sc = new ServiceClient("SuperRAIDSvc");
-            sc.Execute(ServiceCommand.SCTGuiEnable);
+            sc.Execute(ServiceCommand.ISCTGuiEnable);
         }
     }
 }

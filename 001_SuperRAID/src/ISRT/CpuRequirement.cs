@@ -10,7 +10,7 @@ namespace SuperRAID.ISRT
 	/// Enables Intel Smart Response on X79 boards. The RSTe 3.5 path is taken only when SATA is
 	/// already in RAID mode and an RSTe 3.5 option is the current firmware value.
 	/// </summary>
-	public class SmartResponseX79
+	public class SmartResponseX79 : SmartResponse
 	{
 		bool _fRSTe3_5;
 
@@ -28,7 +28,7 @@ namespace SuperRAID.ISRT
 			}
 		}
 
-		public virtual void BiosEnable(Scewin scewin)
+		public override void BiosEnable(Scewin scewin)
 		{
 			string v;
 			var value = scewin.GetValue("Intel Rapid Storage Technology", out v, "SATA Configuration", true, false);
@@ -56,7 +56,7 @@ namespace SuperRAID.ISRT
 				}
 			}
 		}
-		public virtual void GuiEnable()
+		public override void GuiEnable()
 		{
 			if (_fRSTe3_5) {
 				GuiEnable_3_5();
@@ -184,7 +184,7 @@ namespace SuperRAID.ISRT
 			Retlog = Retlog.Substring(0, Retlog.IndexOf(":"));	// get result (SUCCESS / FAILURE / INVALID_SIZE)
 		}
 
-		public virtual void Install()
+		public override void Install()
 		{
 		}
 		#region shrink with diskpart

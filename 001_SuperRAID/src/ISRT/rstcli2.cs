@@ -1,4 +1,3 @@
-using SuperRAID.Errors;
 
 namespace SuperRAID.ISRT
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using SuperRAID.Errors;
 using SuperRAID.Log;
 using SuperRAID.Common;
 using SuperRAID.Utilities;

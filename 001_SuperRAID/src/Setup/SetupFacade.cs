@@ -100,7 +100,7 @@ namespace SuperRAID.Setup
 					act = new Action(() =>
 						{
 							ServiceClient client = new ServiceClient("SuperRAIDSvc");
-							client.Execute(ServiceCommand.Flush);
+							client.Execute(ServiceCommand.ScewinFlush);
 						}
 					);
 

@@ -1,0 +1,1 @@
+diskpart /s script.txt
