@@ -24,7 +24,7 @@ namespace HardDrive
         private List<DiskInformation> _Items = new List<DiskInformation>();
 
         /// <summary>
-        /// Free is the space no partition takes, "0 B" when there is none. Gpt is "*" for a GPT
+        /// Free is the space after the last partition, "0 B" when there is none. Gpt is "*" for a GPT
         /// disk. Dyn stays empty: the disks are basic.
         /// </summary>
         public Disk()
@@ -36,7 +36,7 @@ namespace HardDrive
                 UInt64 used = 0;
                 foreach (ManagementObject partition in Partition.GetPartitions(item))
                 {
-                    used += Convert.ToUInt64(partition["Size"]);
+                    used = Math.Max(used, Convert.ToUInt64(partition["StartingOffset"]) + Convert.ToUInt64(partition["Size"]));
                 }
                 byte[] layout = Global.GetDriveLayout((String)item["DeviceID"]);
 

@@ -59,9 +59,7 @@ namespace HardDrive
             foreach (ManagementObject disk in diskSearcher.Get())
             {
                 int diskNumber = Convert.ToInt32(disk["Index"]);
-                ManagementObjectSearcher partitionSearcher = new ManagementObjectSearcher(new WqlObjectQuery("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + disk["DeviceID"] + "'}" +
-                    " WHERE AssocClass = Win32_DiskDriveToDiskPartition"));
-                foreach (ManagementObject partition in partitionSearcher.Get())
+                foreach (ManagementObject partition in Partition.GetPartitions(disk))
                 {
                     ManagementObjectSearcher logicalSearcher = new ManagementObjectSearcher(new WqlObjectQuery("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partition["DeviceID"] + "'}" +
                         " WHERE AssocClass = Win32_LogicalDiskToPartition"));

@@ -14,7 +14,7 @@ namespace HardDrive
         /// <summary>
         /// Stores the disk extents for a volume.
         /// </summary>
-        [StructLayout(LayoutKind.Sequential, Pack = 4)]
+        [StructLayout(LayoutKind.Sequential)]
         protected struct DISK_EXTENT
         {
             /// <summary>
