@@ -11,8 +11,10 @@ namespace Stubs
     {
         static int Main(string[] args)
         {
-            string folder = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            string name = Path.GetFileName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            // Started with the program's backslash path, which Mono keeps as it is.
+            string file = typeof(Installer).Assembly.Location.Replace('\\', Path.DirectorySeparatorChar);
+            string folder = Path.GetDirectoryName(Path.GetDirectoryName(file));
+            string name = Path.GetFileName(Path.GetDirectoryName(file));
             RegistryKey key;
             if (name == "INTEL RST")
             {
