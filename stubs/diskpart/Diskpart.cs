@@ -232,7 +232,7 @@ namespace Stubs
         }
 
         /// <summary>
-        /// The volumes by number: the DVD drive (null here) first, then each disk's.
+        /// The volumes by number: the DVD drive (null here) first, then each disk's, its EFI system volume last.
         /// </summary>
         static List<Partition> Volumes()
         {
@@ -240,7 +240,7 @@ namespace Stubs
             if (_Machine.Get("CDROM", "Letter") != null)
                 volumes.Add(null);
             foreach (Disk disk in _Disks)
-                volumes.AddRange(disk.Partitions.Where(p => p.IsVolume));
+                volumes.AddRange(disk.Partitions.Where(p => p.IsVolume).OrderBy(p => p.Kind == "System"));
             return volumes;
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for the Intel RST command line (rstcli.exe / rstcli64.exe) over the machine description. With the
 // BIOS SATA mode at "RAID Mode" it lists the disks (-I, -I -d) and the [RAID] volumes (-I -v), and reports,
 // creates and sets the acceleration (--accelerate --accel-info / --createCache / --setAccelConfig): the cache
-// is the SSD's Cache key and the accelerated disk or volume its Accelerated key. Values start at column 19.
+// is the SSD's Cache key and the accelerated disk or volume its Accelerated key. -C makes a [RAID] volume.
+// Values start at column 19.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -101,6 +102,18 @@ namespace Stubs
                     return Fail("The device " + target + " cannot be accelerated.");
                 cache.Values["Accelerated"] = target;
                 return Save("Set acceleration configuration: success");
+            }
+            int disks = Array.IndexOf(args, "-E"), name = Array.IndexOf(args, "-n");
+            if (args[0] == "-C" && disks != -1 && name != -1)
+            {
+                List<Disk> members = args.Skip(disks + 1).Select(id => _Disks.FirstOrDefault(d => Id(d) == id)).ToList();
+                if (members.Count == 0 || members.Contains(null))
+                    return Fail("FAILURE: the member devices are not valid.");
+                int n = 0;
+                while (_Machine.Get("RAID", "Volume " + n) != null)
+                    n++;
+                _Machine.Set("RAID", "Volume " + n, args[name + 1] + "|" + string.Join("|", members.Select(d => d.Index)));
+                return Save("SUCCESS: volume " + args[name + 1] + " created.");
             }
             return Fail("Invalid command line: " + command);
         }

@@ -113,8 +113,8 @@ namespace SuperRAID.Tests
             Assert.Equal(new[]
             {
                 "Volume 0|E|||DVD-ROM|0 B|No Media|",
-                "Volume 1||SYSTEM|FAT32|Partition|100 MB|Healthy|System",
-                "Volume 2|C|Windows|NTFS|Partition|931 GB|Healthy|Boot",
+                "Volume 1|C|Windows|NTFS|Partition|931 GB|Healthy|Boot",
+                "Volume 2||SYSTEM|FAT32|Partition|100 MB|Healthy|System",
                 "Volume 3|D|Data|NTFS|Partition|111 GB|Healthy|",
             }, new Volume().Cast<Volume.VolumeInformation>().Select(v => string.Join("|", v.Volume, v.Ltr, v.Label, v.Fs, v.Type, v.Size, v.Status, v.Info)));
             Assert.Equal(new[] { "Volume 3|D" }, new Volume(1).Cast<Volume.VolumeInformation>().Select(v => v.Volume + "|" + v.Ltr));

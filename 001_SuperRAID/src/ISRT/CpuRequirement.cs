@@ -90,7 +90,7 @@ namespace SuperRAID.ISRT
 						ssdSize = "18.6";
 					var strList = new System.Collections.Generic.List<string>();
 
-					var clipath = string.Format("{0}\\INTEL SRT\\CLI32_64 11.6", setting.GetCurrentDirectory());
+					var clipath = string.Format("{0}\\INTEL SRT\\CLI32_64 11.6\\", setting.GetCurrentDirectory());
 					var BootIndex = ini.GetInt32("BootStartDiskId", "Index", -1);
 					var EnVolume = ini.GetString("BootStartDiskId", "BootVolumeName", "");
 
