@@ -24,33 +24,27 @@ namespace SuperRAID.Tests
             _Work.Machine();
         }
 
-        string Bios(string name)
-        {
-            string line = _Work.MachineText.Split('\n').First(l => l.StartsWith(name + "="));
-            return line.Split('|')[1];
-        }
-
         [Fact]
         public void SataModeCodesStageTheModeAndScewinFlushCommitsIt()
         {
             _Service.Control(ServiceCommand.SataModeClear);
-            Assert.Equal("IDE Mode", Bios("SATA Mode Selection"));
+            Assert.Equal("IDE Mode", _Work.Bios("SATA Mode Selection"));
             _Service.Control(ServiceCommand.ScewinFlush);
-            Assert.Equal("RAID Mode", Bios("SATA Mode Selection"));
+            Assert.Equal("RAID Mode", _Work.Bios("SATA Mode Selection"));
 
             _Service.Control(ServiceCommand.SataModeWrite);
             _Service.Control(ServiceCommand.ScewinFlush);
-            Assert.Equal("AHCI Mode", Bios("SATA Mode Selection"));
+            Assert.Equal("AHCI Mode", _Work.Bios("SATA Mode Selection"));
         }
 
         [Fact]
         public void RstEnableTurnsOnRapidStartWithImmediateEntry()
         {
             _Service.Control(ServiceCommand.RSTEnable);
-            Assert.Equal("Disabled", Bios("Intel(R) Rapid Start Technology"));
+            Assert.Equal("Disabled", _Work.Bios("Intel(R) Rapid Start Technology"));
             _Service.Control(ServiceCommand.ScewinFlush);
-            Assert.Equal("Enabled", Bios("Intel(R) Rapid Start Technology"));
-            Assert.Equal("Immediately", Bios("Entry After"));
+            Assert.Equal("Enabled", _Work.Bios("Intel(R) Rapid Start Technology"));
+            Assert.Equal("Immediately", _Work.Bios("Entry After"));
         }
 
         static void ShrinkSettings(int letters)

@@ -19,18 +19,13 @@ namespace SuperRAID.Tests
             Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Intel\Intel Smart Connect Technology", false);
         }
 
-        string Bios(string name)
-        {
-            return _Work.MachineText.Split('\n').First(l => l.StartsWith(name + "=")).Split('|')[1];
-        }
-
         [Fact]
         public void IsctEnableTurnsSmartConnectOnAtTheNextFlush()
         {
             _Service.Control(ServiceCommand.ISCTEnable);
-            Assert.Equal("Disabled", Bios("Intel(R) Smart Connect Technology"));
+            Assert.Equal("Disabled", _Work.Bios("Intel(R) Smart Connect Technology"));
             _Service.Control(ServiceCommand.ScewinFlush);
-            Assert.Equal("Enabled", Bios("Intel(R) Smart Connect Technology"));
+            Assert.Equal("Enabled", _Work.Bios("Intel(R) Smart Connect Technology"));
         }
 
         [Fact]
@@ -39,7 +34,7 @@ namespace SuperRAID.Tests
             _Work.Machine("Intel(R) Smart Connect Technology=", "Intel(R)  Smart Connect Technology=");
             _Service.Control(ServiceCommand.ISCTEnable);
             _Service.Control(ServiceCommand.ScewinFlush);
-            Assert.Equal("Enabled", Bios("Intel(R)  Smart Connect Technology"));
+            Assert.Equal("Enabled", _Work.Bios("Intel(R)  Smart Connect Technology"));
 
             _Work.Machine(Isct, "Intel(R) Smart Connect Technology=Intel(R) Smart Connect Configuration|Auto|Auto|");
             string machine = _Work.MachineText;

@@ -59,6 +59,19 @@ namespace SuperRAID.Tests
             get { return File.ReadAllText(Path.Combine(Folder, "machine.ini")); }
         }
 
+        /// <summary>
+        /// The current value of a BIOS setting of the machine.
+        /// </summary>
+        public string Bios(string name)
+        {
+            foreach (string line in File.ReadAllLines(Path.Combine(Folder, "machine.ini")))
+            {
+                if (line.StartsWith(name + "="))
+                    return line.Split('|')[1];
+            }
+            return null;
+        }
+
         static string FindRepository()
         {
             string folder = AppDomain.CurrentDomain.BaseDirectory;

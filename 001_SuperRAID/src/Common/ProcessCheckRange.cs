@@ -1,11 +1,9 @@
 namespace SuperRAID.Common
 {
     /// <summary>
-    /// Where ProcessChecker looks for other copies; it looks on this machine whichever is given.
+    /// Where ProcessChecker looks for other copies. No caller names a range; it looks on this machine.
     /// </summary>
     public enum ProcessCheckRange
     {
-        Session,
-        Machine,
     }
 }
