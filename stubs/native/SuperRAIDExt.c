@@ -8,7 +8,7 @@
 #include <string.h>
 #include "machine.h"
 
-#define MAX_HANDLES 16
+#define MAX_HANDLES 256
 #define MAX_STAGED 32
 
 typedef struct
