@@ -1,7 +1,12 @@
 /* Stand-in for SuperRAIDExt (BIOS settings through SCEWIN, and the chipset id), over the [BIOS] settings of the
    machine description, each "title|current|options". GetBIOS gives the current value (the staged one, once
-   SetBIOS staged it on that handle); WriteData commits the handle's staged values to the machine. The option
-   list and CheckPCI's list are SAFEARRAYs, which Mono cannot marshal back off Windows: they return none. */
+   SetBIOS staged it on that handle); WriteData commits the handle's staged values to the machine. GetBIOS's
+   option list is the entries after the current value; CheckPCI's list is the PCI ids of the machine's [Devices].
+   Both are SAFEARRAYs on Windows, but off Windows Mono does not convert a returned SAFEARRAY: it takes the
+   returned pointer as the managed string[] itself. So this library, loaded into the mono process, builds each
+   list as a managed string[] through Mono's embedding API, which the mono executable exports. */
+#define _GNU_SOURCE
+#include <dlfcn.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -10,6 +15,7 @@
 
 #define MAX_HANDLES 256
 #define MAX_STAGED 32
+#define MAX_OPTIONS 32
 
 typedef struct
 {
@@ -43,25 +49,51 @@ static uint16_t *to_bstr(const char *text)
     return chars;
 }
 
+/* A managed string[] of the texts, built in the calling mono process (see the top). */
+static void *managed_strings(char **texts, int count)
+{
+    void *(*domain_get)(void) = dlsym(RTLD_DEFAULT, "mono_domain_get");
+    void *(*string_class)(void) = dlsym(RTLD_DEFAULT, "mono_get_string_class");
+    void *(*array_new)(void *, void *, uintptr_t) = dlsym(RTLD_DEFAULT, "mono_array_new");
+    void *(*string_new)(void *, const char *) = dlsym(RTLD_DEFAULT, "mono_string_new");
+    char *(*array_addr)(void *, int, uintptr_t) = dlsym(RTLD_DEFAULT, "mono_array_addr_with_size");
+    void (*set_arrayref)(void *, void *, void *) = dlsym(RTLD_DEFAULT, "mono_gc_wbarrier_set_arrayref");
+    void *domain = domain_get();
+    void *array = array_new(domain, string_class(), count);
+    for (int i = 0; i < count; i++)
+        set_arrayref(array, array_addr(array, sizeof(void *), i), string_new(domain, texts[i]));
+    return array;
+}
+
 static int valid(int handle)
 {
     return handle >= 0 && handle < MAX_HANDLES && handles[handle].used;
 }
 
-/* The setting's current value when it exists under that title; returns 0 when it does not. */
-static int current(const char *name, const char *title, char *value, size_t size)
+/* The setting's current value when it exists under that title, and its options into entry as texts (when
+   given room for MAX_OPTIONS); returns 0 when it does not exist, else 1 + the number of options. */
+static int current(const char *name, const char *title, char *value, size_t size, char *entry, char **options)
 {
-    char entry[512];
-    if (!machine_get("BIOS", name, entry, sizeof entry))
+    char own[512];
+    if (!entry)
+        entry = own;
+    if (!machine_get("BIOS", name, entry, 512))
         return 0;
     char *bar = strchr(entry, '|');
     if (!bar || (size_t)(bar - entry) != strlen(title) || strncmp(entry, title, strlen(title)) != 0)
         return 0;
+    int count = 0;
     char *end = strchr(bar + 1, '|');
     if (end)
         *end = 0;
     snprintf(value, size, "%s", bar + 1);
-    return 1;
+    while (options && end && count < MAX_OPTIONS)
+    {
+        options[count++] = end + 1;
+        if ((end = strchr(end + 1, '|')))
+            *end = 0;
+    }
+    return 1 + count;
 }
 
 int Create(int start)
@@ -87,10 +119,11 @@ void Delete(int handle)
 void *GetBIOS(int handle, const uint16_t *data_name, uint16_t **current_setting, const uint16_t *data_title,
               int number, int boot)
 {
-    char name[128], title[128], value[128] = "";
+    char name[128], title[128], value[128] = "", entry[512], *options[MAX_OPTIONS];
+    int found = 0;
     from_bstr(data_name, name, sizeof name);
     from_bstr(data_title, title, sizeof title);
-    if (valid(handle) && current(name, title, value, sizeof value))
+    if (valid(handle) && (found = current(name, title, value, sizeof value, entry, options)))
     {
         for (int i = 0; i < handles[handle].count; i++)
         {
@@ -99,7 +132,7 @@ void *GetBIOS(int handle, const uint16_t *data_name, uint16_t **current_setting,
         }
     }
     *current_setting = to_bstr(value);
-    return NULL;
+    return managed_strings(options, found ? found - 1 : 0);
 }
 
 void SetBIOS(int handle, const uint16_t *data_name, const uint16_t *new_value, const uint16_t *data_title, int number,
@@ -109,7 +142,7 @@ void SetBIOS(int handle, const uint16_t *data_name, const uint16_t *new_value, c
     from_bstr(data_name, name, sizeof name);
     from_bstr(data_title, title, sizeof title);
     from_bstr(new_value, value, sizeof value);
-    if (!valid(handle) || !current(name, title, now, sizeof now) || handles[handle].count == MAX_STAGED)
+    if (!valid(handle) || !current(name, title, now, sizeof now, NULL, NULL) || handles[handle].count == MAX_STAGED)
         return;
     staged_t *staged = &handles[handle].staged[handles[handle].count++];
     snprintf(staged->name, sizeof staged->name, "%s", name);
@@ -143,5 +176,20 @@ int CheckChipset(void)
 
 void *CheckPCI(void)
 {
-    return NULL;
+    char entries[MAX_OPTIONS][512], key[32], *ids[MAX_OPTIONS];
+    int count = 0;
+    for (int n = 0; count < MAX_OPTIONS; n++)
+    {
+        snprintf(key, sizeof key, "Device %d", n);
+        if (!machine_get("Devices", key, entries[count], sizeof entries[count]))
+            break;
+        /* The id up to the device number: PCI\VEN_8086&DEV_2822. */
+        char *device = strstr(entries[count], "&DEV_");
+        if (strncmp(entries[count], "PCI\\", 4) != 0 || !device)
+            continue;
+        device[9] = 0;
+        ids[count] = entries[count];
+        count++;
+    }
+    return managed_strings(ids, count);
 }

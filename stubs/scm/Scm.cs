@@ -66,7 +66,7 @@ namespace Stubs
                         foreach (ServiceBase s in _Services)
                             Invoke(s, "OnStop", new object[0]);
                         Console.WriteLine("scm: stopped");
-                        File.WriteAllText(AckFile, (handled + 1).ToString());
+                        Acknowledge(handled + 1);
                         return 0;
                     }
                     int code = int.Parse(lines[handled]);
@@ -76,9 +76,18 @@ namespace Stubs
                             Invoke(s, "OnCustomCommand", new object[] { code });
                         Console.WriteLine("scm: control {0} handled", code);
                     }
-                    File.WriteAllText(AckFile, (handled + 1).ToString());
+                    Acknowledge(handled + 1);
                 }
             }
+        }
+
+        /// <summary>
+        /// Writes the count aside and renames it over the ack file, so a client never reads it half-written.
+        /// </summary>
+        static void Acknowledge(int handled)
+        {
+            File.WriteAllText(AckFile + ".new", handled.ToString());
+            File.Replace(AckFile + ".new", AckFile, null);
         }
 
         static void Run(ServiceBase[] services)

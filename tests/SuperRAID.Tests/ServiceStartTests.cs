@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.ServiceProcess;
 using System.Threading;
@@ -35,7 +36,7 @@ namespace SuperRAID.Tests
         }
 
         [Fact]
-        public void StartChecksFromMainZeroTheRstValuesAndRecordTheBootDiskUntilTheSataOptionList()
+        public void StartChecksFromMainRecordTheSampleMachineToTheEnd()
         {
             IniFile cfg = Service.Cfg;
             Seed(cfg);
@@ -50,24 +51,39 @@ namespace SuperRAID.Tests
             typeof(ServiceBase).GetMethod("OnStart", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, new object[] { new string[0] });
             // The checks wait for explorer first (30 s here), then signal Sync.cfg when they end.
             Assert.True(new SyncObject().WaitOne());
-            Assert.Equal(0, cfg.GetInt32("IRST", "Value", -1));
-            Assert.Equal(0, cfg.GetInt32("RST", "SsdSize", -1));
-            Assert.Equal(0, cfg.GetInt32("ISRT", "Value", -1));
             Assert.Equal(0, cfg.GetInt32("BootStartDiskId", "Index", -1));
-            Assert.Equal("", cfg.GetString("SATA Mode", "Current", ""));
+            Assert.Equal("IDE Mode,AHCI Mode,RAID Mode,IDE Mode,3", string.Join(",", new[] { "0", "1", "2", "Current", "Count" }.Select(key => cfg.GetString("SATA Mode", key, ""))));
+            Assert.Equal("", cfg.GetString("RST", "DriverVer", ""));
+            Assert.Equal(2, cfg.GetInt32("Disk Drive", "Count", 0));
+            Assert.Equal(1, cfg.GetInt32("Chipset", "Value", 0));
+            Assert.Equal("Z87 Extreme6", cfg.GetString("Product", "Value", ""));
+            Assert.Equal(1, cfg.GetInt32("ISCT", "Value", 0));
+            Assert.Equal(16, cfg.GetInt32("RST", "RAM", 0));
+            Assert.Equal(17, cfg.GetInt32("RST", "Amount", 0));
+            Assert.Equal(114472, cfg.GetInt32("RST", "SsdSize", 0));
+            Assert.Equal(1, cfg.GetInt32("SSDInfo", "Disk", -1));
+            Assert.Equal(1, cfg.GetInt32("IRST", "Value", 0));
+            Assert.Equal(0, cfg.GetInt32("ISRT", "Value", -1));
+            Assert.Equal(1, cfg.GetInt32("IRST Setting", "Value", 0));
+            Assert.Equal(0, cfg.GetInt32("SRT enablement", "Status", -1));
         }
 
         [Fact]
-        public void CheckSystemIntegrityRunsTheStartChecksWithoutWaiting()
+        public void CheckSystemIntegrityRunsTheStartChecksWithoutWaitingAndRecordsTheRaidDisks()
         {
-            _Work.Machine("\\Device\\Harddisk0\\Partition3", "\\Device\\Harddisk1\\Partition1");
+            _Work.Machine("\\Device\\Harddisk0\\Partition3", "\\Device\\Harddisk1\\Partition1", "SATA Configuration|IDE Mode|", "SATA Configuration|RAID Mode|",
+                "Partition 1=07|1048576|120031993344|D:|Data|NTFS|", "Cache=64\nAccelerated=0-0-0-0");
             IniFile cfg = Service.Cfg;
-            Seed(cfg);
             new SyncObject().Reset();
             new Service().Control(ServiceCommand.CheckSystemIntegrity);
             Assert.True(new SyncObject().WaitOne(0));
-            Assert.Equal(0, cfg.GetInt32("IRST", "Value", -1));
             Assert.Equal(1, cfg.GetInt32("BootStartDiskId", "Index", -1));
+            Assert.Equal("RAID Mode", cfg.GetString("SATA Mode", "Current", ""));
+            // The SATA controller's driver 12.8.0.1016 has its tools in INTEL SRT\12_8.
+            Assert.Equal("12_8", cfg.GetString("RST", "DriverVer", ""));
+            Assert.Equal("ST1000DM003-1CH162,0,0,1", cfg.GetString("RAID Disk Drive", "0", ""));
+            Assert.Equal("INTEL SSDSC2CW120A3,1,1,1", cfg.GetString("RAID Disk Drive", "1", ""));
+            Assert.Equal(1, cfg.GetInt32("SRT enablement", "Status", 0));
         }
 
         /// <summary>

@@ -102,21 +102,25 @@ namespace SuperRAID.Tests
             Assert.Equal("13.2", LastKitInstalled());
         }
 
-        [Fact]
-        public void SrtEnableX79EnableAndX79DriverChangeNothingOnTheseBoards()
+        /// <summary>
+        /// The current Rapid Storage option after the code and a flush, on an X79 board in IDE mode at that option.
+        /// </summary>
+        string X79Option(ServiceCommand command, string option)
         {
-            string machine = _Work.MachineText;
-            _Service.Control(ServiceCommand.SRTEnable);
+            _Work.Machine("Product=Z87 Extreme6", "Product=X79 Extreme6", "SATA Configuration|RST 12.8|RST 12.8", "SATA Configuration|" + option + "|RSTe 3.50|RSTe 3.5|RST 11.6");
+            _Service.Control(command);
             _Service.Control(ServiceCommand.ScewinFlush);
-            Assert.Equal(machine, _Work.MachineText);
+            return _Work.Bios("Intel Rapid Storage Technology");
+        }
 
-            // An X79 board already at RSTe 3.5 keeps it; X79Driver installs nothing.
-            _Work.Machine("Product=Z87 Extreme6", "Product=X79 Extreme6", "SATA Configuration|RST 12.8|RST 12.8", "SATA Configuration|RSTe 3.5|RSTe 3.5|RST 11.6");
-            machine = _Work.MachineText;
-            _Service.Control(ServiceCommand.X79Enable);
-            _Service.Control(ServiceCommand.X79Driver);
-            _Service.Control(ServiceCommand.ScewinFlush);
-            Assert.Equal(machine, _Work.MachineText);
+        [Fact]
+        public void X79EnableAndSrtEnableChooseTheFirstOptionOtherThanRste35OnX79Boards()
+        {
+            Assert.Equal("RST 11.6", X79Option(ServiceCommand.X79Enable, "RSTe 3.50"));
+            Assert.Equal("RST 11.6", X79Option(ServiceCommand.SRTEnable, "RSTe 3.50"));
+            // A board already at RSTe 3.5 keeps it.
+            Assert.Equal("RSTe 3.5", X79Option(ServiceCommand.X79Enable, "RSTe 3.5"));
+            Assert.Equal("RSTe 3.5", X79Option(ServiceCommand.SRTEnable, "RSTe 3.5"));
         }
 
         [Fact]
