@@ -34,10 +34,14 @@ namespace SuperRAID.Setup
             SetupDelegate sd = new SetupDelegate();
             sd.Start(() =>
             {
+                // The service runs each command on its own thread: the settings need the install ended.
                 if (!installed)
                 {
+                    SyncObject sync = new SyncObject();
+                    sync.Reset();
                     ServiceClient client = new ServiceClient("SuperRAIDSvc");
                     client.Execute(ServiceCommand.ISCTDriver);
+                    sync.WaitOne();
                 }
                 SmartConnect isct = new SmartConnectTiny();
                 isct.GuiEnable();
