@@ -1,9 +1,9 @@
 // Stand-in for the Windows device console (devcon.exe / devcon64.exe in the work folder) over the [Devices] list
 // of the machine description, each "instance id|name|driver version". A device's hardware id is its instance id
-// without the last part; an id given on the command line matches it whole or up to an '&', and "*" at its end
-// matches any rest. "drivernodes <id>..." prints each matching device's driver node; "status ..." lists every
-// device and its state. The program's one status call asks for every device ("status pci\ *", on Windows the ids
-// "pci\" and "*"), but Mono's Process.Start splits the arguments as a shell would and hands over "pci*".
+// without the last part; an id given on the command line matches it whole or up to an '&'. "drivernodes <id>..."
+// prints each matching device's driver node; "status ..." lists every device and its state. The program's one
+// status call asks for every device ("status pci\ *", on Windows the ids "pci\" and "*"), but Mono's
+// Process.Start splits the arguments as a shell would and hands over "pci*".
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,10 +49,7 @@ namespace Stubs
         static bool Matches(string instance, string id)
         {
             string hardware = instance.Substring(0, instance.LastIndexOf('\\')).ToUpperInvariant();
-            id = id.ToUpperInvariant();
-            if (id.EndsWith("*"))
-                return hardware.StartsWith(id.TrimEnd('*'));
-            return hardware == id || hardware.StartsWith(id + "&");
+            return hardware == id.ToUpperInvariant() || hardware.StartsWith(id.ToUpperInvariant() + "&");
         }
     }
 }

@@ -70,30 +70,27 @@ static int valid(int handle)
     return handle >= 0 && handle < MAX_HANDLES && handles[handle].used;
 }
 
-/* The setting's current value when it exists under that title, and its options into entry as texts (when
-   given room for MAX_OPTIONS); returns 0 when it does not exist, else 1 + the number of options. */
+/* The setting's current value, and its options as texts in entry, when it exists under that title; returns the
+   number of options, or -1 when it does not exist. */
 static int current(const char *name, const char *title, char *value, size_t size, char *entry, char **options)
 {
-    char own[512];
-    if (!entry)
-        entry = own;
     if (!machine_get("BIOS", name, entry, 512))
-        return 0;
+        return -1;
     char *bar = strchr(entry, '|');
     if (!bar || (size_t)(bar - entry) != strlen(title) || strncmp(entry, title, strlen(title)) != 0)
-        return 0;
+        return -1;
     int count = 0;
     char *end = strchr(bar + 1, '|');
     if (end)
         *end = 0;
     snprintf(value, size, "%s", bar + 1);
-    while (options && end && count < MAX_OPTIONS)
+    while (end && count < MAX_OPTIONS)
     {
         options[count++] = end + 1;
         if ((end = strchr(end + 1, '|')))
             *end = 0;
     }
-    return 1 + count;
+    return count;
 }
 
 int Create(int start)
@@ -120,10 +117,10 @@ void *GetBIOS(int handle, const uint16_t *data_name, uint16_t **current_setting,
               int number, int boot)
 {
     char name[128], title[128], value[128] = "", entry[512], *options[MAX_OPTIONS];
-    int found = 0;
+    int count = -1;
     from_bstr(data_name, name, sizeof name);
     from_bstr(data_title, title, sizeof title);
-    if (valid(handle) && (found = current(name, title, value, sizeof value, entry, options)))
+    if (valid(handle) && (count = current(name, title, value, sizeof value, entry, options)) >= 0)
     {
         for (int i = 0; i < handles[handle].count; i++)
         {
@@ -132,17 +129,17 @@ void *GetBIOS(int handle, const uint16_t *data_name, uint16_t **current_setting,
         }
     }
     *current_setting = to_bstr(value);
-    return managed_strings(options, found ? found - 1 : 0);
+    return managed_strings(options, count > 0 ? count : 0);
 }
 
 void SetBIOS(int handle, const uint16_t *data_name, const uint16_t *new_value, const uint16_t *data_title, int number,
              int boot)
 {
-    char name[128], title[128], value[128], now[128];
+    char name[128], title[128], value[128], now[128], entry[512], *options[MAX_OPTIONS];
     from_bstr(data_name, name, sizeof name);
     from_bstr(data_title, title, sizeof title);
     from_bstr(new_value, value, sizeof value);
-    if (!valid(handle) || !current(name, title, now, sizeof now, NULL, NULL) || handles[handle].count == MAX_STAGED)
+    if (!valid(handle) || current(name, title, now, sizeof now, entry, options) < 0 || handles[handle].count == MAX_STAGED)
         return;
     staged_t *staged = &handles[handle].staged[handles[handle].count++];
     snprintf(staged->name, sizeof staged->name, "%s", name);
