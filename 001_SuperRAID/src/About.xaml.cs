@@ -31,6 +31,7 @@ namespace SuperRAID
             if (subKey != null)
             {
                 strVersion += (string)subKey.GetValue("AppVersion", "");
+                subKey.Close();
             }
             labelVersion.Content = strVersion;
             labelCopyright.Content = "Copyright © 2015 SyvaNo INT\'L CO., LTD.";

@@ -86,7 +86,7 @@ namespace SuperRAID
 
 				if (query.Get().Count > 0) {
 					foreach ( ManagementObject content in query.Get() ) {
-						return (int)content.GetPropertyValue("Family");
+						return Convert.ToInt32(content.GetPropertyValue("Family"));
 					}
 				}
 			}

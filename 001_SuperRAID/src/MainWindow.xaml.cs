@@ -452,10 +452,13 @@ namespace SuperRAID
                 rkInstaller = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
             }
             object obj = null;
-            rkInstaller = rkInstaller.OpenSubKey(@"SOFTWARE\Intel\IRST", false);
+            RegistryKey baseKey = rkInstaller;
+            rkInstaller = baseKey.OpenSubKey(@"SOFTWARE\Intel\IRST", false);
+            baseKey.Close();
             if (rkInstaller != null)
             {
                 obj = rkInstaller.GetValue("LastKitInstalled", null);
+                rkInstaller.Close();
             }
             return (obj != null);
         }
@@ -645,9 +648,8 @@ namespace SuperRAID
                 _chkISRT.IsChecked = (_chkISRT.IsChecked == null)
                     ? null : !(bool)_chkISRT.IsChecked;
 
-                // This mirrors the IRST handler, but without the IsEnabled check on the other
-                // option.
-                if (!_fIRSTInstalled && _ssdSize <= 20)
+                // This mirrors the IRST handler: an unavailable IRST option is left as it is.
+                if (!_fIRSTInstalled && _ssdSize <= 20 && _chkIRST.IsEnabled)
                 {
                     if ((bool)_chkISRT.IsChecked && _chkIRST.IsChecked != null)
                     {

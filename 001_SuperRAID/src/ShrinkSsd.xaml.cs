@@ -132,7 +132,9 @@ namespace SuperRAID
             String ramTemp = textRamSize.Text;
             double ssdCheckVal = Math.Round(ssdSize, 0);
 
-            bool fCheck = (Convert.ToDouble(ramTemp) < ssdCheckVal);
+            // Text that is no number, such as pasted letters or a space between digits, fails.
+            double ramValue;
+            bool fCheck = double.TryParse(ramTemp, out ramValue) && ramValue < ssdCheckVal;
 
             return fCheck;
         }
@@ -234,8 +236,9 @@ namespace SuperRAID
             // Auto needs no validation and closes with true at once.
             if(!autoChecked)
             {
-                // The empty check must run first, because both checks convert the text and throw
-                // on an empty box.
+                // The empty check runs first, so an empty box gets its own message. Text that is
+                // no number fails the SSD check, and the RAM check, which would throw on it, is
+                // then skipped.
                 if(textRamSize.Text == "")
                 {
                     MessageBox.Show("不能為空白!", "Err");

@@ -30,7 +30,7 @@ namespace Stubs
             int result = 0;
             foreach (string line in File.ReadAllLines(args[1]).Select(l => l.Trim()).Where(l => l != ""))
             {
-                // Each answer starts with a blank line, so the output ends with the last line of the last answer.
+                // Each answer starts with a blank line; the output ends with a line end and a blank line.
                 Console.WriteLine();
                 Console.WriteLine();
                 string command = Regex.Replace(line.ToUpperInvariant(), @"\s+NOERR\b", "");
@@ -50,6 +50,8 @@ namespace Stubs
                     }
                 }
             }
+            Console.WriteLine();
+            Console.WriteLine();
             foreach (Disk disk in _Disks)
                 _Machine.Save(disk);
             _Machine.Save();

@@ -112,6 +112,13 @@ namespace SuperRAID.Tests
                 "Volume 3|D|Data|NTFS|Partition|111 GB|Healthy|",
             }, new Volume().Cast<Volume.VolumeInformation>().Select(v => string.Join("|", v.Volume, v.Ltr, v.Label, v.Fs, v.Type, v.Size, v.Status, v.Info)));
             Assert.Equal(new[] { "Volume 3|D" }, new Volume(1).Cast<Volume.VolumeInformation>().Select(v => v.Volume + "|" + v.Ltr));
+
+            // A row that ends before its last column, as diskpart prints a volume without Info.
+            System.Data.DataTable table = DiskPart.CreateDriveInfoTable(string.Join(System.Environment.NewLine,
+                "  Volume ###  Ltr  Label        Fs     Type        Size     Status     Info",
+                "  ----------  ---  -----------  -----  ----------  -------  ---------  --------",
+                "  Volume 3     D   Data         NTFS   Partition    111 GB  Healthy"));
+            Assert.Equal("Volume 3|D|Data|NTFS|Partition|111 GB|Healthy|", string.Join("|", table.Rows[0].ItemArray));
         }
     }
 }

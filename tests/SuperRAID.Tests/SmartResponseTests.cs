@@ -76,6 +76,25 @@ namespace SuperRAID.Tests
             Assert.Contains("Cache=18.6\nAccelerated=0-0-0-0", Disk1);
         }
 
+        [Fact]
+        public void SrtAndX79GuiEnableCacheNothingWhenTheBootDiskIsNoRstDevice()
+        {
+            foreach (ServiceCommand command in new[] { ServiceCommand.SRTGuiEnable, ServiceCommand.X79GuiEnable })
+            {
+                _Work.Machine(IdeMode, RaidMode, "Product=Z87 Extreme6", "Product=X79 Extreme6");
+                // The boot disk is on port 7, where the RST command line lists no device, and no boot volume is named.
+                CacheSettings(17).WriteValue("Disk Drive", "0", "IDE,0,ST1000DM003-1CH162 ATA Device,1,7,1,1");
+                _Service.Control(command);
+                Assert.DoesNotContain("Cache=", Disk1);
+            }
+        }
+
+        [Fact]
+        public void TheCpuFamilyRuleReadsWmisFamilyAsANumber()
+        {
+            Assert.Equal(198, SuperRAID.Global.GetCPUFamily());
+        }
+
         /// <summary>
         /// Reads and removes what the installer recorded: Mono keeps a key it has read, so the next install
         /// (another process) must find none.

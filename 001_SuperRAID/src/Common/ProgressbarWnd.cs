@@ -17,18 +17,21 @@ namespace SuperRAID.Common
 
         public void Show()
         {
-            // IsActive reflects focus, not visibility.
-            if (!_window.IsActive)
+            if (!_window.IsVisible)
             {
                 _window.Show();
             }
         }
 
+        /// <summary>
+        /// A closed window cannot be shown again, so a new one takes its place for the next Show.
+        /// </summary>
         public void Close()
         {
-            if (_window.IsActive)
+            if (_window.IsVisible)
             {
                 _window.Close();
+                _window = new ProgressBar();
             }
         }
 

@@ -38,6 +38,7 @@ namespace SuperRAID.Common
                 string appPath = string.Format("{0}\\BootStartSuperRAID.exe -R{1:D}", _WorkDir, value);
                 rootKey.SetValue("BootStartSuperRAID", appPath);
                 Microsoft.Win32.Registry.LocalMachine.Flush();
+                rootKey.Close();
             }
         }
     }

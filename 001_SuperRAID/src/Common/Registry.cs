@@ -91,8 +91,8 @@ namespace SuperRAID.Common
 
         /// <summary>
         /// Returns a string, int or long according to the registry type. Returns null when the key
-        /// cannot be opened or the value is missing or empty. Any other type falls through to an
-        /// ANSI string read of the buffer.
+        /// cannot be opened or the value is missing, empty or cannot be read. Any other type falls
+        /// through to an ANSI string read of the buffer.
         /// </summary>
         public static object GetRegKey64(UIntPtr inHive, String inKeyName, RegSAM in32or64key, string inPropertyName)
         {
@@ -100,7 +100,7 @@ namespace SuperRAID.Common
             IntPtr valData = IntPtr.Zero;
             try
             {
-                UInt32 lResult = RegOpenKeyEx(HKEY_LOCAL_MACHINE, inKeyName, 0, (int)(RegSAM.QueryValue | in32or64key), out hkey);
+                UInt32 lResult = RegOpenKeyEx(inHive, inKeyName, 0, (int)(RegSAM.QueryValue | in32or64key), out hkey);
                 if (0 != lResult)
                 {
                     return null;
@@ -121,6 +121,7 @@ namespace SuperRAID.Common
                 if (result != 0)
                 {
                     int error = Marshal.GetLastWin32Error();
+                    return null;
                 }
                 else
                 {
@@ -231,8 +232,8 @@ namespace SuperRAID.Common
                     Int32 valsize = 0;
                     switch (type)
                     {
-                        // Each string gets its own null; e.g. {"a","bc"} becomes "a\0bc\0" and
-                        // valsize is 5.
+                        // Each string gets its own null and the list one more; e.g. {"a","bc"}
+                        // becomes "a\0bc\0\0" and valsize is 6. The size counts ANSI bytes.
                         case RegistryValueKind.MultiString:
                             string[] array = (string[])value;
                             string output = string.Empty;
@@ -240,11 +241,12 @@ namespace SuperRAID.Common
                             {
                                 output += string.Format("{0}\0", s);
                             }
-                            valsize = output.Length;
+                            valsize = System.Text.Encoding.Default.GetByteCount(output) + 1;
                             valData = Marshal.StringToHGlobalAnsi(output);
                             break;
                         case RegistryValueKind.String:
-                            valsize = ((string)value).Length;
+                            // ANSI bytes and the terminating null.
+                            valsize = System.Text.Encoding.Default.GetByteCount((string)value) + 1;
                             valData = Marshal.StringToHGlobalAnsi((string)value);
                             break;
                         case RegistryValueKind.DWord:

@@ -28,6 +28,7 @@ namespace SuperRAID.Common
                 Byte[] rBytesEx;
 
                 rBytesEx = (Byte[])subBaseEx.GetValue("SMBiosData", "");
+                subBaseEx.Close();
 
                 // Parsing starts at offset 8. In each structure, byte 0 is the type and byte 1 the
                 // length of the formatted area, and the string set after it ends with two zero
@@ -86,6 +87,7 @@ namespace SuperRAID.Common
                 Byte[] rBytes;
 
                 rBytes = (Byte[])subBase.GetValue("SMBiosData", "");
+                subBase.Close();
 
                 for (int i = 8; i < rBytes.Length; i++)
                 {

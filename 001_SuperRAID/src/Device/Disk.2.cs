@@ -52,13 +52,13 @@ namespace SuperRAID.Device
 			List<DiskInformation> diskInfo = new List<DiskInformation>();
 			using (System.IO.FileStream fs = new System.IO.FileStream(@"info.txt", System.IO.FileMode.Open))
 			{
-				using (System.IO.StreamReader sr = new System.IO.StreamReader(fs, System.Text.Encoding.ASCII))
+				using (System.IO.StreamReader sr = new System.IO.StreamReader(fs, System.Text.Encoding.Default))
 				{
 					string text;
 					while ((text = sr.ReadLine()) != null)
 					{
 						// The dash line under the column titles marks where rows start. Every line
-						// after it is parsed as a disk row.
+						// after it, up to a blank one, is parsed as a disk row.
 						if (text.Length > 0 && text.Substring(2, 5) == "-----")
 						{
 							header = text.Substring(2, text.Length - 2);
@@ -74,17 +74,19 @@ namespace SuperRAID.Device
 							fieldLength[2] = values[2].Trim().Length + 2;
 							fieldLength[3] = values[3].Trim().Length + 2;
 
-							while ((text = sr.ReadLine()) != null)
+							while ((text = sr.ReadLine()) != null && text.Trim() != "")
 							{
-								Global.CalculateLength(text, ref fieldLength);
+								// Each row converts the byte widths of the dash line into its own character counts.
+								int[] rowLength = (int[])fieldLength.Clone();
+								Global.CalculateLength(text, ref rowLength);
 								// Rows start after a 2-character indent.
 								int offset = 2;
 								DiskInformation diskInformation = new DiskInformation();
-								diskInformation.Disk = text.Substring(offset, fieldLength[0]).Trim(); offset += fieldLength[0];
-								diskInformation.Status = text.Substring(offset, fieldLength[1]).Trim(); offset += fieldLength[1];
-								diskInformation.Size = text.Substring(offset, fieldLength[2]).Trim(); offset += fieldLength[2];
-								diskInformation.Free = text.Substring(offset, fieldLength[3]).Trim(); offset += fieldLength[3];
-								diskInformation.Dyn = text.Substring(offset, fieldLength[4]).Trim(); offset += fieldLength[4];
+								diskInformation.Disk = text.Substring(offset, rowLength[0]).Trim(); offset += rowLength[0];
+								diskInformation.Status = text.Substring(offset, rowLength[1]).Trim(); offset += rowLength[1];
+								diskInformation.Size = text.Substring(offset, rowLength[2]).Trim(); offset += rowLength[2];
+								diskInformation.Free = text.Substring(offset, rowLength[3]).Trim(); offset += rowLength[3];
+								diskInformation.Dyn = text.Substring(offset, rowLength[4]).Trim(); offset += rowLength[4];
 								diskInformation.Gpt = text.Substring(offset).Trim();
 								diskInfo.Add(diskInformation);
 							}
@@ -112,7 +114,7 @@ namespace SuperRAID.Device
 
                 using (System.IO.FileStream fs = new System.IO.FileStream(@"info.txt", System.IO.FileMode.Open))
                 {
-                    using (System.IO.StreamReader sr = new System.IO.StreamReader(fs, System.Text.Encoding.ASCII))
+                    using (System.IO.StreamReader sr = new System.IO.StreamReader(fs, System.Text.Encoding.Default))
                     {
                         string text = "";
                         while ((text = sr.ReadLine()) != null)

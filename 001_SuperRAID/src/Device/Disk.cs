@@ -18,14 +18,14 @@ namespace SuperRAID.Device
 			{
 				byteCount = 0;
 				charCount = 0;
-				while (byteCount < length)
+				// A field cut short by the end of the line keeps only the characters it has.
+				while (byteCount < length && pos < line.Length)
 				{
 					byteCount += System.Text.Encoding.Default.GetBytes(line.Substring(pos, 1)).Length;
 					charCount++;
 					pos++;
 				}
 				lengths[row++] = charCount;
-				break;
 			}
 		}
 	}
@@ -49,11 +49,13 @@ namespace SuperRAID.Device
 			System.Diagnostics.Process process = new System.Diagnostics.Process();
 			process.StartInfo = _StartInfo;
 			process.Start();
-			process.WaitForExit();
+			// Output is read to the end before WaitForExit so diskpart cannot block on a full pipe.
 			string s = process.StandardOutput.ReadToEnd();
-			// info.txt is overwritten on each run and written as ASCII.
+			process.WaitForExit();
+			process.Close();
+			// info.txt is overwritten on each run and written in the system default encoding.
 			using (System.IO.FileStream fs = new System.IO.FileStream(@"info.txt", System.IO.FileMode.Create)) {
-				using (System.IO.StreamWriter sw = new System.IO.StreamWriter(fs, System.Text.Encoding.ASCII)) {
+				using (System.IO.StreamWriter sw = new System.IO.StreamWriter(fs, System.Text.Encoding.Default)) {
 					sw.Write(s);
 				}
 			}
@@ -72,8 +74,9 @@ namespace SuperRAID.Device
 			System.Diagnostics.Process process = new System.Diagnostics.Process();
 			process.StartInfo = _StartInfo;
 			process.Start();
-			process.WaitForExit();
 			string s = process.StandardOutput.ReadToEnd();
+			process.WaitForExit();
+			process.Close();
 			return s;
 		}
 		
@@ -162,7 +165,8 @@ namespace SuperRAID.Device
 							}
 							catch
 							{
-								value = line.Substring(k);
+								// A row that ends before this column leaves it empty.
+								value = k < line.Length ? line.Substring(k).Trim() : string.Empty;
 							}
 
 							drow[col++] = value;

@@ -82,7 +82,7 @@ namespace SuperRAID.Device
             // FileMode.Open throws FileNotFoundException if info.txt was not produced.
             using (FileStream fileStream = new FileStream("info.txt", FileMode.Open))
             {
-                using (StreamReader reader = new StreamReader(fileStream, System.Text.Encoding.ASCII))
+                using (StreamReader reader = new StreamReader(fileStream, System.Text.Encoding.Default))
                 {
                     string text;
 
@@ -94,8 +94,9 @@ namespace SuperRAID.Device
                         if (0 < text.Length &&
                             text.Substring(2, 5) == "-----")
                         {
-                            // Every line after the dashes is parsed as one partition row.
-                            while ((text = reader.ReadLine()) != null)
+                            // Every line after the dashes, up to a blank one, is parsed as one
+                            // partition row.
+                            while ((text = reader.ReadLine()) != null && text.Trim() != "")
                             {
                                 //計算每個資料欄位長度
                                 int[] fieldLength = {15, 18, 9, 9};

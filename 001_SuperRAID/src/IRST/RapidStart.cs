@@ -319,6 +319,7 @@ namespace SuperRAID.IRST
 			pi.StartInfo = info;
 			pi.Start();
 			pi.WaitForExit();
+			pi.Close();
 			Thread.Sleep(new TimeSpan(0,0,2));
 		}
 		#endregion

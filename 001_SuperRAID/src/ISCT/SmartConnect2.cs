@@ -13,8 +13,9 @@ namespace SuperRAID.ISCT
         public override void GuiEnable()
         {
             RegistryKey subKey = null;
-            subKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-            subKey = subKey.OpenSubKey(@"SOFTWARE\Intel\Intel Smart Connect Technology\Always Updated", true);
+            RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+            subKey = baseKey.OpenSubKey(@"SOFTWARE\Intel\Intel Smart Connect Technology\Always Updated", true);
+            baseKey.Close();
             subKey.SetValue("PeriodicWakeEnabled", 1, RegistryValueKind.DWord);
             // 900 seconds is 15 minutes.
             subKey.SetValue("S3SleepDurationSeconds", 900, RegistryValueKind.DWord);
@@ -24,6 +25,7 @@ namespace SuperRAID.ISCT
             subKey.SetValue("LoggingLevel", 16, RegistryValueKind.DWord);
             subKey.SetValue("LoggingEnabled", 2, RegistryValueKind.DWord);
             subKey.Flush();
+            subKey.Close();
         }
 
         public override void Install()
@@ -38,6 +40,7 @@ namespace SuperRAID.ISCT
             }
             subKey.SetValue("Version", "5.0.10.2636", RegistryValueKind.String);
             subKey.Flush();
+            subKey.Close();
         }
     }
 }

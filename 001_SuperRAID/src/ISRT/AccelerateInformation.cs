@@ -93,8 +93,11 @@ namespace SuperRAID.ISRT
             process.StartInfo = startInfo;
             // Process.Start throws Win32Exception if the chosen CLI file does not exist.
             process.Start();
-            process.WaitForExit();
+            // Output is read to the end before WaitForExit so the tool cannot block on a full
+            // pipe.
             string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            process.Close();
 
            // Accelerated Device: Intel(R) 320 Series 160GB (SSDSA2CW160G3)
            // Acceleration Mode : Enhanced Performance

@@ -130,6 +130,12 @@ namespace SuperRAID.ISRT
 					}
 
 
+					// Without the boot volume name or the boot disk among the CLI devices there is
+					// nothing to accelerate, so no command runs.
+					if (EnVolume == "" && Acc == "") {
+						return;
+					}
+
 					// The cache must exist before acceleration is set, so the commands run in list
 					// order. A named boot volume takes precedence over accelerating the whole
 					// disk.
@@ -182,6 +188,8 @@ namespace SuperRAID.ISRT
 			var Retlog = Err.First();
 
 			Retlog = Retlog.Substring(0, Retlog.IndexOf(":"));	// get result (SUCCESS / FAILURE / INVALID_SIZE)
+			if (Retlog != "SUCCESS")
+				throw new SmartResponseException(Retlog);
 		}
 
 		public override void Install()

@@ -111,7 +111,7 @@ namespace SuperRAID.ISRT
                 {
                     return _DiskStatus[_Position];
                 }
-                catch (IndexOutOfRangeException)
+                catch (ArgumentOutOfRangeException)
                 {
                     throw new InvalidOperationException();
                 }
@@ -150,8 +150,12 @@ namespace SuperRAID.ISRT
             psInfo.Verb = "runas";
             process.StartInfo = psInfo;
             process.Start();
+            // Output is read to the end before WaitForExit so the tool cannot block on a full
+            // pipe.
+            string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
-            return process.StandardOutput.ReadToEnd();
+            process.Close();
+            return output;
         }
 
         #endregion

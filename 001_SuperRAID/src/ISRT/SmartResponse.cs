@@ -117,7 +117,9 @@ namespace SuperRAID.ISRT
 
                             }
                         }
-                        if (bootindex != -1 && ssdOrder != "")
+                        // A target to accelerate is needed too: the boot volume name or the boot
+                        // disk's device id.
+                        if (bootindex != -1 && ssdOrder != "" && (bootvol != "" || diskOrder != ""))
                         {
                             EventLogManager.Instance.WriteEntry("SmartResponse GuiEnable ssdID=" + ssdOrder.ToString() + ", diskID=" + diskOrder);
                             orders.Add(string.Format("--accelerate --createCache --SSD {0} --cache-size {1}", ssdOrder, cacheSize));

@@ -171,7 +171,9 @@ namespace SuperRAID.ISRT
                     }
                 }
 
-                if ((_BootDriveDisk != -1) && (_SSDDeviceID != ""))
+                // Nothing runs unless the boot volume name or the boot disk's device id gives a
+                // target to accelerate.
+                if ((_BootDriveDisk != -1) && (_SSDDeviceID != "") && (_vName != "" || _DiskDeviceID != ""))
                 {
                     // When the state is Disable, only the acceleration target is set. Otherwise
                     // the cache is created first, then the target is set.
@@ -264,6 +266,7 @@ namespace SuperRAID.ISRT
             instance.StartInfo = info;
             instance.Start();
             instance.WaitForExit();
+            instance.Close();
             EventLogManager.Instance.WriteEntry("SmartResponse2 Install");
             System.Threading.Thread.Sleep(new System.TimeSpan(0, 0, 0, 5, 0));
         }

@@ -314,7 +314,7 @@ namespace SuperRAID.ISRT
                 {
                     return ((DeviceInformation)_DeviceInfo[_Position]);
                 }
-                catch (IndexOutOfRangeException)
+                catch (ArgumentOutOfRangeException)
                 {
                     throw new InvalidOperationException();
                 }
@@ -355,11 +355,15 @@ namespace SuperRAID.ISRT
             psInfo.Verb = "runas";
             process.StartInfo = psInfo;
             process.Start();
+            // Output is read to the end before WaitForExit so the tool cannot block on a full
+            // pipe.
+            string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
+            process.Close();
 
 			EventLogManager.Instance.WriteEntry(" process.WaitForExit");
 			
-            return process.StandardOutput.ReadToEnd();
+            return output;
         }
 
         #endregion

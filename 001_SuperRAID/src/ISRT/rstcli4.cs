@@ -324,7 +324,7 @@ namespace SuperRAID.ISRT
 				{
 					return _DeviceInfo[_Position];
 				}
-				catch (IndexOutOfRangeException)
+				catch (ArgumentOutOfRangeException)
 				{
 					throw new InvalidOperationException();
 				}
@@ -358,6 +358,7 @@ namespace SuperRAID.ISRT
 			// pipe.
 			string output = psi.StandardOutput.ReadToEnd();
 			psi.WaitForExit();
+			psi.Close();
 
 			return output;
 		}

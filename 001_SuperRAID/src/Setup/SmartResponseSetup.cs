@@ -48,12 +48,12 @@ namespace SuperRAID.Setup
 							{
 								SmartResponse smart = new SmartResponseTiny();
 								smart.Install();
-								Thread.Sleep(new TimeSpan(10 * 1000));
+								Thread.Sleep(new TimeSpan(0, 0, 10));
 								smart.GuiEnable();
 
 								if (e.Value.Get((int)Item.RAPID_START_SHRINK))
 								{
-									Thread.Sleep(new TimeSpan(15 * 1000));
+									Thread.Sleep(new TimeSpan(0, 0, 15));
 									var rs = new RapidStartTiny();
 									rs.Shrink();
 								}

@@ -176,10 +176,13 @@ namespace SuperRAID.Setup
             }
 
             object lastInstall = null;
-            localKey = localKey.OpenSubKey(@"SOFTWARE\Intel\IRST", false);
+            RegistryKey baseKey = localKey;
+            localKey = baseKey.OpenSubKey(@"SOFTWARE\Intel\IRST", false);
+            baseKey.Close();
             if (localKey != null)
             {
                 lastInstall = localKey.GetValue("LastKitInstalled", "");
+                localKey.Close();
             }
             return lastInstall != null;
         }
