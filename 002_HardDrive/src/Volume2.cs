@@ -74,8 +74,8 @@ namespace HardDrive
             // Win32_Volume DeviceID.
             IntPtr handle = Win32Api.CreateFile(filename, 0xC0000000, 3u, IntPtr.Zero, 3u, 0u, IntPtr.Zero);
 
-            // CreateFile reports failure as -1; the bare Exception is not caught in
-            // InitializeVolume, so one volume that cannot be opened ends the whole scan.
+            // CreateFile reports failure as -1; InitializeVolume leaves out a volume whose disk
+            // number cannot be read.
             if (handle.ToInt32() == -1)
                 throw new Exception();
 
@@ -85,7 +85,7 @@ namespace HardDrive
 
             int retvalue = 0;
 
-            Win32Api.DeviceIoControl(handle, IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS, IntPtr.Zero, 0, diskExtentsBuffer, diskExtentsSize, out retvalue, IntPtr.Zero);
+            bool read = Win32Api.DeviceIoControl(handle, IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS, IntPtr.Zero, 0, diskExtentsBuffer, diskExtentsSize, out retvalue, IntPtr.Zero);
 
             // PtrToStructure copies the native buffer into the managed struct, which is why the
             // buffer can be freed right after reading the disk number.
@@ -97,6 +97,10 @@ namespace HardDrive
 
             Marshal.FreeHGlobal(diskExtentsBuffer);
             Win32Api.CloseHandle(handle);
+
+            // A failed call leaves the buffer unfilled.
+            if (!read)
+                throw new Exception();
 
             return diskNumber;
         }
@@ -125,7 +129,14 @@ namespace HardDrive
                 // which the listing later shows as DVD-ROM entries.
                 if ((UInt32)item["DriveType"] != 5)
                 {
-                    diskNumber = GetDiskNumber(deviceID);
+                    try
+                    {
+                        diskNumber = GetDiskNumber(deviceID);
+                    }
+                    catch (Exception)
+                    {
+                        continue;
+                    }
                 }
 
                 List<String> volumes;
@@ -189,11 +200,9 @@ namespace HardDrive
                                 valueName = (String)item2["Type"];
                             }
 
-                            String deviceID = (String)item["DeviceID"];
-                            // The disk key is the final character of the drive DeviceID, e.g.
-                            // "\\.\PHYSICALDRIVE1" gives 1, so it matches the disk numbers from
-                            // GetDiskNumber.
-                            int key = Convert.ToInt32(deviceID.Substring(deviceID.Length - 1));
+                            // The disk key is the drive's Index, e.g. 1 for "\\.\PHYSICALDRIVE1", so it
+                            // matches the disk numbers from GetDiskNumber.
+                            int key = Convert.ToInt32(item["Index"]);
 
                             List<String> values;
 
@@ -259,8 +268,9 @@ namespace HardDrive
                         foreach (ManagementObject imageItem in imagesSearcher.Get())
                         {
                             String deviceID = (String)imageItem["DriveLetter"];
-                            // Keeps only the letter, e.g. "E:" gives "E".
-                            partition.Ltr = deviceID.Substring(0, 1);
+                            // Keeps only the letter, e.g. "E:" gives "E"; a drive without one
+                            // shows an empty letter.
+                            partition.Ltr = deviceID == null ? "" : deviceID.Substring(0, 1);
                             partition.Type = "DVD-ROM";
                             break;
                         }
@@ -273,8 +283,8 @@ namespace HardDrive
                 // Get volumes and partitions hooked onto each disk.
                 foreach (KeyValuePair<int, List<String>> disk in partitionVolumes)
                 {
-                    // Key -1 never appears in partitions, because disk keys are parsed from a
-                    // digit, so DVD-ROM groups are listed only once, above.
+                    // Key -1 never appears in partitions, because disk keys are drive indexes, so
+                    // DVD-ROM groups are listed only once, above.
                     if (partitions.TryGetValue(disk.Key, out List<String> diskPartition))
                     {
                         // For each disk-volume pair

@@ -53,7 +53,14 @@ namespace HardDrive
 
                 if ((UInt32)item["DriveType"] != 5)
                 {
-                    diskNumber = GetDiskNumber(deviceID);
+                    try
+                    {
+                        diskNumber = GetDiskNumber(deviceID);
+                    }
+                    catch (Exception)
+                    {
+                        continue;
+                    }
                 }
 
                 List<String> volumes;
@@ -114,10 +121,8 @@ namespace HardDrive
                                 valueName = (String)item2["Type"];
                             }
 
-                            String deviceID = (String)item["DeviceID"];
-                            // Disk key from the final character of the drive DeviceID, e.g.
-                            // "\\.\PHYSICALDRIVE0" gives 0.
-                            int key = Convert.ToInt32(deviceID.Substring(deviceID.Length - 1));
+                            // Disk key from the drive's Index, e.g. 0 for "\\.\PHYSICALDRIVE0".
+                            int key = Convert.ToInt32(item["Index"]);
 
                             List<String> values;
 
@@ -187,7 +192,7 @@ namespace HardDrive
                         foreach (ManagementObject imageItem in imagesSearcher.Get())
                         {
                             String deviceID = (String)imageItem["DriveLetter"];
-                            partition.Ltr = deviceID.Substring(0, 1);
+                            partition.Ltr = deviceID == null ? "" : deviceID.Substring(0, 1);
                             partition.Type = "DVD-ROM";
                             break;
                         }
@@ -200,7 +205,7 @@ namespace HardDrive
                 // Get volumes and partitions hooked onto each disk.
                 foreach (KeyValuePair<int, List<String>> disk in partitionVolumes)
                 {
-                    // The -1 group is never found here, since disk keys come from a digit.
+                    // The -1 group is never found here, since disk keys are drive indexes.
                     if (partitions.TryGetValue(disk.Key, out List<String> diskPartition))
                     {
                         // For each disk-volume pair

@@ -105,7 +105,8 @@ namespace System.Management
                         list.AddRange(disk.Partitions.Select(DiskPartition));
                     break;
                 case "win32_volume":
-                    if (machine.Get("CDROM", "Letter") != null)
+                    // A DVD drive without a Letter has a null DriveLetter.
+                    if (machine.Get("CDROM", "Model") != null)
                     {
                         list.Add(new ManagementObject("DeviceID", @"\\?\Volume{ffffffff-0000-0000-0000-000000000000}\", "DriveLetter", machine.Get("CDROM", "Letter"),
                             "Label", null, "FileSystem", null, "DriveType", 5u, "Capacity", null, "BootVolume", false, "SystemVolume", false));

@@ -63,6 +63,27 @@ namespace SuperRAID.Tests
         }
 
         [Fact]
+        public void DisksFromTenOnAndADvdDriveWithoutALetterKeepTheirOwnVolumes()
+        {
+            // Disks 2 to 9 have no partitions; disk 10 holds F:.
+            string disks = "";
+            for (int i = 2; i <= 10; i++)
+                disks += string.Format("\n\n[Disk {0}]\nModel=Disk {0}\nSerialNumber=S{0}\nInterfaceType=IDE\nSCSIBus={0}\nSize=1000204886016\nRotating=1\nStyle=MBR", i);
+            _Work.Machine("Letter=E:\n", "", Disk1Data, Disk1Data + disks + "\nPartition 1=07|1048576|1000202838016|F:|Spare|NTFS|");
+            Assert.Equal(new[]
+            {
+                "Volume 0||||DVD-ROM||",
+                "Volume 1|C|Windows|NTFS|Partition|931 GB|Boot",
+                "Volume 2||||||System",
+                "Volume 3|D|Data|NTFS|Partition|111 GB|",
+                "Volume 4|F|Spare|NTFS|Partition|931 GB|",
+            }, new VolumeFactory().CreateInstance().Select(Row));
+            Assert.Equal(new[] { "Volume 4|F|Spare|NTFS|Partition|931 GB|" }, new VolumeFactory(10).CreateInstance().Select(Row));
+            // Volume3 also lists disk 0's hidden partition.
+            Assert.Equal(new[] { "Volume 5|F|Spare|NTFS|Partition|931 GB|" }, new Volume3(10).Select(Row));
+        }
+
+        [Fact]
         public void WithoutAGptSystemPartitionTheFactoryTakesThePlainVolumeList()
         {
             _Work.Machine("Style=GPT", "Style=MBR", "Partition 1=C12A7328-F81F-11D2-BA4B-00A0C93EC93B", "Partition 1=27");
