@@ -29,7 +29,8 @@ namespace SuperRAIDSvc
         protected override void OnStart(string[] args)
         {
             // The checks run on their own thread, so OnStart returns to the service control
-            // manager without waiting for them. An exception stops the remaining checks.
+            // manager without waiting for them. An exception stops the remaining checks and is
+            // written to the event log.
             Thread thread = new Thread(delegate()
             {
                 SyncObject obj = new SyncObject();
@@ -56,11 +57,13 @@ namespace SuperRAIDSvc
                     CheckIRST();
                     CheckISRT();
                 }
-                catch (SSDriveException)
+                catch (SSDriveException ex)
                 {
+                    EventLogManager.Instance.WriteEntry(ex.ToString());
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    EventLogManager.Instance.WriteEntry(ex.ToString());
                 }
 
                 obj.Set();
@@ -123,6 +126,7 @@ namespace SuperRAIDSvc
                             string path = string.Format("{0}\\Program1.exe", SettingsManager.Instance.GetCurrentDirectory());
                             rk.SetValue("SetupRST", path, RegistryValueKind.String);
                             rk.Flush();
+                            rk.Close();
                         } break;
                     // The same sequence as at startup, but without waiting for explorer.
                     case ServiceCommand.CheckSystemIntegrity:
@@ -142,8 +146,9 @@ namespace SuperRAIDSvc
                     case ServiceCommand.CheckSSD:{EventLogManager.Instance.WriteEntry("MainService CheckSSD");CheckSSD();} break;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                EventLogManager.Instance.WriteEntry(ex.ToString());
             }
             finally
             {
@@ -255,6 +260,8 @@ namespace SuperRAIDSvc
                     p.Start();
 
                     string output = p.StandardOutput.ReadToEnd();
+                    p.WaitForExit();
+                    p.Close();
                     StringReader strR = new StringReader(output);                    
                     string s = "";
                     while ((s = strR.ReadLine()) != null)
@@ -410,6 +417,8 @@ namespace SuperRAIDSvc
             p.Start();
 
             string output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            p.Close();
             StringReader strR = new StringReader(output);
             string s = "";
             while ((s = strR.ReadLine()) != null)

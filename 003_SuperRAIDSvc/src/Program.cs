@@ -33,8 +33,11 @@ namespace SuperRAIDSvc
                     ServiceBase.Run(ServicesToRun);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A failed install, uninstall or start shows on the console and in the exit code.
+                Console.Error.WriteLine(ex);
+                Environment.ExitCode = 1;
             }
         }
     }
