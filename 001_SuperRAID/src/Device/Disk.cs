@@ -6,9 +6,9 @@ namespace SuperRAID.Device
 	internal class Global
 	{
 		/// <summary>
-		/// Converts the byte width into a character count under the system default encoding,
-		/// scanning from column 2. For example, a width of 4 over two double-byte characters gives
-		/// 2.
+		/// Converts each byte width, in turn, into a character count under the system default
+		/// encoding, scanning from column 2. For example, a width of 4 over two double-byte
+		/// characters gives 2.
 		/// </summary>
 		public static void CalculateLength(string line, ref int[] lengths)
 		{
