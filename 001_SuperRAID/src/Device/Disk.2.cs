@@ -76,7 +76,8 @@ namespace SuperRAID.Device
 
 							while ((text = sr.ReadLine()) != null && text.Trim() != "")
 							{
-								// Each row converts the byte widths of the dash line into its own character counts.
+								// Each row converts the dash line's byte widths into its own character
+								// counts.
 								int[] rowLength = (int[])fieldLength.Clone();
 								Global.CalculateLength(text, ref rowLength);
 								// Rows start after a 2-character indent.
