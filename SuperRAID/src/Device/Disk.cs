@@ -1,182 +1,173 @@
 using System;
 using System.Linq;
+using System.Collections.Generic;
+using System.Management;
+
+using HardDrive;
+using SuperRAID.Common;
 
 namespace SuperRAID.Device
 {
-	internal class Global
+	/// <summary>
+	/// Fills _Items with one entry per disk from diskpart LIST DISK output, then adds each disk's
+	/// model from DETAIL DISK.
+	/// </summary>
+	class Disk : EnumerateBase<Disk.DiskInformation>
 	{
-		/// <summary>
-		/// Converts each byte width, in turn, into a character count under the system default
-		/// encoding, scanning from column 2. For example, a width of 4 over two double-byte
-		/// characters gives 2.
-		/// </summary>
-		public static void CalculateLength(string line, ref int[] lengths)
+		public struct DiskInformation
 		{
-			int charCount, byteCount, pos = 2;
-			int row = 0;
-			foreach (var length in lengths)
+			public string Disk;
+			public string Status;
+			public string Size;
+			public string Free;
+			public string Dyn;
+			public string Gpt;
+            public string Model;
+		}
+
+		public Disk()
+		{
+			Reset();
+			InitializeDisk();
+		}
+
+		protected virtual void InitializeDisk()
+		{
+			int[] fieldLength = new int[6];
+			string[] values;
+			string header;
+
+			// script.txt and info.txt are relative paths, so both resolve against the current
+			// working directory. info.txt is read right after Run.
+			using (System.IO.FileStream fs = new System.IO.FileStream("script.txt", System.IO.FileMode.Create))
 			{
-				byteCount = 0;
-				charCount = 0;
-				// A field cut short by the end of the line keeps only the characters it has.
-				while (byteCount < length && pos < line.Length)
+				System.IO.StreamWriter sw = new System.IO.StreamWriter(fs, System.Text.Encoding.ASCII);
+				sw.WriteLine(string.Format("LIST DISK"));
+				sw.Close();
+				DiskPart diskpart = new DiskPart();
+				diskpart.Run();
+			}
+
+			// parsing
+			List<DiskInformation> diskInfo = new List<DiskInformation>();
+			using (System.IO.FileStream fs = new System.IO.FileStream(@"info.txt", System.IO.FileMode.Open))
+			{
+				using (System.IO.StreamReader sr = new System.IO.StreamReader(fs, System.Text.Encoding.Default))
 				{
-					byteCount += System.Text.Encoding.Default.GetBytes(line.Substring(pos, 1)).Length;
-					charCount++;
-					pos++;
-				}
-				lengths[row++] = charCount;
-			}
-		}
-	}
-
-	internal class DiskPart
-	{
-		private System.Diagnostics.ProcessStartInfo _StartInfo;
-		
-		public DiskPart()
-		{
-			_StartInfo = new System.Diagnostics.ProcessStartInfo();
-			_StartInfo.FileName = "dp.bat";
-			_StartInfo.UseShellExecute = false;
-			_StartInfo.CreateNoWindow = true;
-			_StartInfo.RedirectStandardInput = true;
-			_StartInfo.RedirectStandardOutput = true;
-		}
-
-		public void Run()
-		{
-			System.Diagnostics.Process process = new System.Diagnostics.Process();
-			process.StartInfo = _StartInfo;
-			process.Start();
-			// Output is read to the end before WaitForExit so diskpart cannot block on a full pipe.
-			string s = process.StandardOutput.ReadToEnd();
-			process.WaitForExit();
-			process.Close();
-			// info.txt is overwritten on each run and written in the system default encoding.
-			using (System.IO.FileStream fs = new System.IO.FileStream(@"info.txt", System.IO.FileMode.Create)) {
-				using (System.IO.StreamWriter sw = new System.IO.StreamWriter(fs, System.Text.Encoding.Default)) {
-					sw.Write(s);
-				}
-			}
-		}
-
-		public static string Run(string args)
-		{
-			System.Diagnostics.ProcessStartInfo _StartInfo;
-			_StartInfo = new System.Diagnostics.ProcessStartInfo();
-			_StartInfo.FileName = "dp.bat";
-			_StartInfo.UseShellExecute = false;
-			_StartInfo.CreateNoWindow = true;
-			_StartInfo.RedirectStandardInput = true;
-			_StartInfo.RedirectStandardOutput = true;
-
-			System.Diagnostics.Process process = new System.Diagnostics.Process();
-			process.StartInfo = _StartInfo;
-			process.Start();
-			string s = process.StandardOutput.ReadToEnd();
-			process.WaitForExit();
-			process.Close();
-			return s;
-		}
-		
-		/// <summary>
-		/// Parses fixed-width listing text. The line containing "###" is the header, the line after
-		/// it supplies column widths from its dash runs, and the remaining lines are rows.
-		/// </summary>
-		public static System.Data.DataTable CreateDriveInfoTable(string output)
-		{
-			System.Data.DataTable dt = new System.Data.DataTable();
-			System.Data.DataColumn dc = null;
-			System.Data.DataRow drow = null;
-
-			string[] s = output.Split(new string[] { System.Environment.NewLine },System.StringSplitOptions.RemoveEmptyEntries);
-			int index = 0;
-			int state;
-			state = 0;
-			for (index = 0; index < s.Length; index++)
-			{
-				if (s[index].IndexOf("###") != -1)
-					break;
-			}
-			// Without a "###" line an empty table is returned.
-			if (index == s.Length)
-			{
-				return dt;
-			}
-
-			String widthLine = s[index + 1];
-			var parts = widthLine.Split(' ');
-			var fields = from str in parts where str.Length > 0 select str;
-			var widths = (from str in fields select str.Length).ToArray();
-			for (; index < s.Length; index++)
-			{
-				if(state == 0)
-				{
-					int m = 0;
-					//field header name start.
+					string text;
+					while ((text = sr.ReadLine()) != null)
 					{
-						string line = s[index].TrimStart(new char[] { });
-						for (var p = 0; p < widths.Count(); p++)
+						// The dash line under the column titles marks where rows start. Every line
+						// after it, up to a blank one, is parsed as a disk row.
+						if (text.Length > 0 && text.Substring(2, 5) == "-----")
 						{
-							string value = string.Empty;
-							try
-							{
-								// A last field shorter than its width makes Substring throw, and
-								// the rest of the line is taken instead.
-								value = line.Substring(m, widths[p]).Trim();
-							}
-							catch
-							{
-								value = line.Substring(m);
-							}
+							header = text.Substring(2, text.Length - 2);
+							values = header.Split(new string[] { "  " }, StringSplitOptions.None);
 
-							dc = new System.Data.DataColumn(value, typeof(string));
-							dc.Caption = value;
-							dt.Columns.Add(dc);
-							// Columns are separated by two spaces. With widths {8,10}, fields
-							// start at 0 and 10.
-							m = m + widths[p] + 2;
+							// Widths come from the dash runs split on double spaces, plus 2 for
+							// the gap. For example, an 8-dash run gives 10. The last two columns
+							// use a fixed width of 5.
+							fieldLength[4] = 5;
+							fieldLength[5] = 5;
+							fieldLength[0] = values[0].Trim().Length + 2;
+							fieldLength[1] = values[1].Trim().Length + 2;
+							fieldLength[2] = values[2].Trim().Length + 2;
+							fieldLength[3] = values[3].Trim().Length + 2;
+
+							while ((text = sr.ReadLine()) != null && text.Trim() != "")
+							{
+								// Each row converts the dash line's byte widths into its own character
+								// counts.
+								int[] rowLength = (int[])fieldLength.Clone();
+								Global.CalculateLength(text, ref rowLength);
+								// Rows start after a 2-character indent.
+								int offset = 2;
+								DiskInformation diskInformation = new DiskInformation();
+								diskInformation.Disk = text.Substring(offset, rowLength[0]).Trim(); offset += rowLength[0];
+								diskInformation.Status = text.Substring(offset, rowLength[1]).Trim(); offset += rowLength[1];
+								diskInformation.Size = text.Substring(offset, rowLength[2]).Trim(); offset += rowLength[2];
+								diskInformation.Free = text.Substring(offset, rowLength[3]).Trim(); offset += rowLength[3];
+								diskInformation.Dyn = text.Substring(offset, rowLength[4]).Trim(); offset += rowLength[4];
+								diskInformation.Gpt = text.Substring(offset).Trim();
+								diskInfo.Add(diskInformation);
+							}
 						}
 					}
-					//field header name end.
-					state = 1;
-				}
-				else if (state == 1)
-				{
-					//seperator line "----------" 
-					state++;
-				}
-				else
-				{
-					int col, k = 0;
-					//populating the row start.
-					col = 0;
-					drow = dt.Rows.Add(new object[] { });
-					{
-						string line = s[index].TrimStart(new char[] { });
-
-						for (var p = 0; p < widths.Count(); p++)
-						{
-							string value = string.Empty;
-							try
-							{
-								value = line.Substring(k, widths[p]).Trim();
-							}
-							catch
-							{
-								// A row that ends before this column leaves it empty.
-								value = k < line.Length ? line.Substring(k).Trim() : string.Empty;
-							}
-
-							drow[col++] = value;
-							k = k + widths[p] + 2;
-						}
-					}
-					//populating the row end.
 				}
 			}
-			return dt;
+
+			foreach (DiskInformation diskInfo1 in diskInfo)
+			{
+                using (System.IO.FileStream fs = new System.IO.FileStream("script.txt", System.IO.FileMode.Create))
+                {
+                    // The second non-empty token is the disk number, e.g. "Disk 1" gives "1".
+                    string[] vol = diskInfo1.Disk.Split(new char[] { ' ' });
+                    var v2 = from temp in vol where temp != "" select temp;
+                    string volumeNumber = v2.ElementAt<string>(1);
+                    System.IO.StreamWriter sw = new System.IO.StreamWriter(fs, System.Text.Encoding.ASCII);
+                    sw.WriteLine(string.Format("SELECT DISK {0}", volumeNumber));
+                    sw.WriteLine("DETAIL DISK");
+                    sw.Close();
+                    DiskPart diskpart = new DiskPart();
+                    diskpart.Run();
+                }
+
+
+                using (System.IO.FileStream fs = new System.IO.FileStream(@"info.txt", System.IO.FileMode.Open))
+                {
+                    using (System.IO.StreamReader sr = new System.IO.StreamReader(fs, System.Text.Encoding.Default))
+                    {
+                        string text = "";
+                        while ((text = sr.ReadLine()) != null)
+                        {
+                            // The model is taken four lines after the marker line, and one more
+                            // line is read if that one is blank. If the marker never appears, text
+                            // ends as null and Model is null.
+                            if (text.ToUpper().IndexOf("MICROSOFT CORPORATION") > 0)
+                            {
+                                text = sr.ReadLine();
+                                text = sr.ReadLine();
+                                text = sr.ReadLine();
+                                text = sr.ReadLine();
+                                break;
+                            }
+                        }
+                        if (text == "")
+                        {
+                            text = sr.ReadLine();
+                        }
+                        DiskInformation diskInformation = new DiskInformation();
+                        diskInformation.Disk = diskInfo1.Disk;
+                        diskInformation.Status = diskInfo1.Status;
+                        diskInformation.Size = diskInfo1.Size;
+                        diskInformation.Free = diskInfo1.Free;
+                        diskInformation.Dyn = diskInfo1.Dyn;
+                        diskInformation.Gpt = diskInfo1.Gpt;
+                        diskInformation.Model = text;
+                        _Items.Add(diskInformation);
+                    }
+                }
+
+				
+			}
 		}
+
+        /// <summary>
+        /// Matches DeviceID by exact, case-sensitive comparison and returns that drive's Index.
+        /// Throws NotFoundException when no drive matches.
+        /// </summary>
+        public static int GetDiskNumber(string deviceId)
+        {
+            ObjectQuery oq = new WqlObjectQuery("SELECT * FROM Win32_DiskDrive");
+            ManagementObjectSearcher mos = new ManagementObjectSearcher(oq);
+            foreach (ManagementObject mo in mos.Get())
+            {
+                if ((string)mo["DeviceID"] == deviceId)
+                {
+                    return System.Convert.ToInt32(mo["Index"]);
+                }
+            }
+            throw new NotFoundException();
+        }
 	}
 }
