@@ -90,18 +90,18 @@ namespace SuperRAID.IRST
 					} else {
 						EventLogManager.Instance.WriteEntry("RapidStart Enter Count != 0 ");
 						string name = info.DriveLetter[0];
-						int ino = GetVolumeNumber(name.Substring(0, 1));
+						int volumeNumber = GetVolumeNumber(name.Substring(0, 1));
 
 						using (FileStream fs = new FileStream("script.txt", FileMode.Create))
 						using (StreamWriter sw = new StreamWriter(fs, System.Text.Encoding.ASCII))
 						{
-							sw.WriteLine(string.Format("SELECT Volume {0}", ino));
+							sw.WriteLine(string.Format("SELECT Volume {0}", volumeNumber));
 							sw.WriteLine(string.Format("SHRINK DESIRED={0} MINIMUM={1} NOERR",execsize,execsize));
 							sw.WriteLine("CREATE PARTITION PRIMARY NOERR");
 							sw.WriteLine("EXIT");
 
 							EventLogManager.Instance.WriteEntry(string.Format("RapidStart name={0}",name));
-							EventLogManager.Instance.WriteEntry(string.Format("RapidStart SELECT Volume {0}", ino));
+							EventLogManager.Instance.WriteEntry(string.Format("RapidStart SELECT Volume {0}", volumeNumber));
 						}
 
 						DiskPart diskpart = new DiskPart();
@@ -116,14 +116,14 @@ namespace SuperRAID.IRST
 						// The new volume is matched by either size form: 8192 gives "8192" or "8
 						// GB".
 						string sSize2 = Convert.ToString(execsize / 1024) + " GB";
-						foreach (Volume.VolumeInformation vi2 in volumes)
+						foreach (Volume.VolumeInformation vi in volumes)
 						{
-							if ((vi2.Ltr == "" && vi2.Fs == "RAW") || (vi2.Fs == ""
-									&& (vi2.Size == sSize || vi2.Size == sSize2)))
+							if ((vi.Ltr == "" && vi.Fs == "RAW") || (vi.Fs == ""
+									&& (vi.Size == sSize || vi.Size == sSize2)))
 							{
 								// Blank words are dropped, so the second word of "Volume 3" is the
 								// number.
-								string[] words = vi2.Volume.Split(' ');
+								string[] words = vi.Volume.Split(' ');
 								IEnumerable<string> query = from word in words
 																	 where word.ToLower() != ""
 																	 select word;
@@ -146,8 +146,7 @@ namespace SuperRAID.IRST
 							EventLogManager.Instance.WriteEntry(string.Format("RapidStart SELECT VOLUME {0}", volume));
 						}
 
-						DiskPart diskpart2 = new DiskPart();
-						diskpart2.Run();
+						diskpart.Run();
 					}
 				}
 			}
@@ -263,33 +262,33 @@ namespace SuperRAID.IRST
 
 			var info = (SSDrive.SsdInformation)enumerator.Current;
 
-			int screen = -1;
+			int diskNumber = -1;
 			Disk disk = new Disk();
 
-			foreach (var info2 in disk) {
-				if (info2.Model == info.Caption) {
-					string[] words = info2.Disk.Split(' ');
+			foreach (var item in disk) {
+				if (item.Model == info.Caption) {
+					string[] words = item.Disk.Split(' ');
 					IEnumerable<string> query = from word in words
 														 where word.ToLower() != ""
 														 select word;
 
 					string tmp = query.ElementAt(1);
-					screen = Convert.ToInt32(tmp);
+					diskNumber = Convert.ToInt32(tmp);
 				}
 			}
 
-			if (screen == -1) {
+			if (diskNumber == -1) {
 				throw new RapidStartException("Convert GPT failed.");
 			}
 
 			using (FileStream fs = new FileStream("script.txt", FileMode.Create))
 			using (StreamWriter sw = new StreamWriter(fs, System.Text.Encoding.ASCII))
 			{
-				sw.WriteLine(string.Format("SELECT DISK {0}", screen));
+				sw.WriteLine(string.Format("SELECT DISK {0}", diskNumber));
 				sw.WriteLine("CONVERT GPT NOERR");
 				sw.WriteLine("EXIT");
 
-				EventLogManager.Instance.WriteEntry(string.Format("RapidStart convert GPT SELECT VOLUME {0}", screen));
+				EventLogManager.Instance.WriteEntry(string.Format("RapidStart convert GPT SELECT VOLUME {0}", diskNumber));
 			}
 
 			DiskPart diskpart = new DiskPart();

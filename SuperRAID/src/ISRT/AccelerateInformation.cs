@@ -31,26 +31,26 @@ namespace SuperRAID.ISRT
         public static State GetCurrentState()
         {
             String rstCliPath;
-            String arguments;
+            string cfgPath;
 
             SuperRAID.Utilities.IniFile iniFile;
 
             string rstPath;
-            string driveName;
+            string driverVersion;
             string productName;
             
-            rstCliPath = string.Format("{0}\\SuperRAID.cfg", SuperRAID.Common.SettingsManager.Instance.GetCurrentDirectory());
-            iniFile = new SuperRAID.Utilities.IniFile(rstCliPath);
+            cfgPath = string.Format("{0}\\SuperRAID.cfg", SuperRAID.Common.SettingsManager.Instance.GetCurrentDirectory());
+            iniFile = new SuperRAID.Utilities.IniFile(cfgPath);
 
             //判斷之前透過 cfg 來安裝的版本，這樣 RST CLI 就可以跟著對應的版本
-            driveName = iniFile.GetString("RST", "DriverVer", "");// 如果為空則表示以前的 setup 版本(SuperSetup_v3.1.0)。
+            driverVersion = iniFile.GetString("RST", "DriverVer", "");// 如果為空則表示以前的 setup 版本(SuperSetup_v3.1.0)。
             productName = iniFile.GetString("Product", "Value", "");
             // Folder choice: [RST] DriverVer from the cfg wins. Otherwise a chipset name found
             // anywhere in [Product] Value picks 12_8, 13_0 or 13_1, and anything else falls back
             // to 13_0.
-            if (driveName != "")
+            if (driverVersion != "")
             {
-                 rstPath = string.Format("{0}\\INTEL SRT\\{1}\\", SuperRAID.Common.SettingsManager.Instance.GetCurrentDirectory(), driveName);
+                 rstPath = string.Format("{0}\\INTEL SRT\\{1}\\", SuperRAID.Common.SettingsManager.Instance.GetCurrentDirectory(), driverVersion);
             }
             else if( (productName.IndexOf("H81") != -1)|| (productName.IndexOf("B85") != -1) || (productName.IndexOf("Q85") != -1) || (productName.IndexOf("Q87") != -1) || (productName.IndexOf("Z87") != -1) || (productName.IndexOf("H87") != -1) || (productName.IndexOf("X79") != -1))
             {
@@ -102,26 +102,26 @@ namespace SuperRAID.ISRT
            // Accelerated Device: Intel(R) 320 Series 160GB (SSDSA2CW160G3)
            // Acceleration Mode : Enhanced Performance
             string[] clilines = output.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-            string ssssTemp = "-- ACCELERATION CONFIGURATION --";
-            AccelerateInformation.State rseult = AccelerateInformation.State.Available;
+            string header = "-- ACCELERATION CONFIGURATION --";
+            AccelerateInformation.State result = AccelerateInformation.State.Available;
 
-            if (clilines.Contains( ssssTemp)){
-                int colnum = Array.FindIndex(clilines, str => str == ssssTemp);
+            if (clilines.Contains( header)){
+                int headerIndex = Array.FindIndex(clilines, str => str == header);
                 // Enable needs the two lines right after the header to name a device and a mode
                 // other than None; anything else gives Disable. If fewer than two lines follow the
                 // header, the indexing throws.
-                if ((clilines[colnum + 1].IndexOf("Accelerated Device") != -1) &&
-                    (clilines[colnum + 2].IndexOf("Acceleration Mode") != -1)&&
-                    (clilines[colnum + 1] != "Accelerated Device: None") &&
-                    (clilines[colnum + 2] != "Acceleration Mode : None")){
-                    rseult = AccelerateInformation.State.Enable;
+                if ((clilines[headerIndex + 1].IndexOf("Accelerated Device") != -1) &&
+                    (clilines[headerIndex + 2].IndexOf("Acceleration Mode") != -1)&&
+                    (clilines[headerIndex + 1] != "Accelerated Device: None") &&
+                    (clilines[headerIndex + 2] != "Acceleration Mode : None")){
+                    result = AccelerateInformation.State.Enable;
                 }
                 else
                 {
-                    rseult = AccelerateInformation.State.Disable;
+                    result = AccelerateInformation.State.Disable;
                 }
             }
-            return rseult;
+            return result;
         }
     }
 }
