@@ -35,12 +35,12 @@ namespace HardDrive
         public Volume CreateInstance()
         {
             // A boot partition of type "GPT: System" is what selects the Volume2 or Volume3 scan.
-            String query2 = "SELECT * FROM Win32_DiskPartition WHERE BootPartition=true AND Type='GPT: System'";
-            WqlObjectQuery wqlImages = new WqlObjectQuery(query2);
-            ManagementObjectSearcher imagesSearcher = new ManagementObjectSearcher(wqlImages);
+            String query = "SELECT * FROM Win32_DiskPartition WHERE BootPartition=true AND Type='GPT: System'";
+            WqlObjectQuery wqlQuery = new WqlObjectQuery(query);
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher(wqlQuery);
 
             // The first matching partition decides; the loop never goes past it.
-            foreach (ManagementObject imageItem in imagesSearcher.Get())
+            foreach (ManagementObject partition in searcher.Get())
             {
                 if (GetOSVersion() == "Windows 8")
                 {
@@ -62,16 +62,16 @@ namespace HardDrive
         /// </summary>
         public String GetOSVersion()
         {
-            PlatformID osVersion = System.Environment.OSVersion.Platform;
-            Version key = System.Environment.OSVersion.Version;
+            PlatformID platform = System.Environment.OSVersion.Platform;
+            Version version = System.Environment.OSVersion.Version;
 
             // Only NT version 6.1 and 6.2 are recognised; anything else gives "Unknown", which
             // leads CreateInstance to Volume2.
-            if (osVersion == PlatformID.Win32NT)
+            if (platform == PlatformID.Win32NT)
             {
-                if (key.Major == 6)
+                if (version.Major == 6)
                 {
-                    switch (key.Minor)
+                    switch (version.Minor)
                     {
                         case 1:
                             return "Windows 7";

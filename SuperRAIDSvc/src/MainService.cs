@@ -303,7 +303,7 @@ namespace SuperRAIDSvc
                 if (rstcli._DeviceInfo.Count() != 0)
                 {
                     //BootStartDiskId
-                    string BootVolumeManufacturerName = GetString("BootStartDiskId", "Index", "-1");
+                    string bootDiskIndex = GetString("BootStartDiskId", "Index", "-1");
                     // Each entry is keyed by the disk index and has the form
                     // "Model,Rotation,SCSIBus,InRAID".
                     foreach (ManagementObject obj in searcher.Get())
@@ -355,7 +355,7 @@ namespace SuperRAIDSvc
 
                                         // Records the volume name when this disk is the boot disk
                                         // found by CheckBootStartDiskId.
-                                        if (BootVolumeManufacturerName == obj["Index"].ToString())
+                                        if (bootDiskIndex == obj["Index"].ToString())
                                         {
                                             WriteValue("BootStartDiskId", "BootVolumeName", info.Name.Trim());
                                         }
@@ -428,7 +428,7 @@ namespace SuperRAIDSvc
                     flag = true;                    
                 }
             }
-            WriteValue("IRST Setting", "Value", flag == true ? 1 : 0);
+            WriteValue("IRST Setting", "Value", flag ? 1 : 0);
         }
 
         /// <summary>
@@ -437,8 +437,8 @@ namespace SuperRAIDSvc
         /// </summary>
         private void CheckISRT()
         {
-            string isChanged = GetString("SATA Mode", "Current", "");
-            if (isChanged == "RAID Mode")
+            string sataMode = GetString("SATA Mode", "Current", "");
+            if (sataMode == "RAID Mode")
             {                
                 if (AccelerateInformation.GetCurrentState() == AccelerateInformation.State.Enable)
                 {
@@ -467,8 +467,8 @@ namespace SuperRAIDSvc
             {
                 ScewinManager.Instance.Scewin.GetValue("Intel(R)  Smart Connect Technology", out strValue, "Intel(R) Smart Connect Configuration", true);
             }
-            int ischt = strValue == "" ? 0 : 1;
-            WriteValue("ISCT", "Value", ischt);            
+            int isct = strValue == "" ? 0 : 1;
+            WriteValue("ISCT", "Value", isct);            
         }
 
         /// <summary>
@@ -526,7 +526,7 @@ namespace SuperRAIDSvc
                     {
                         PhysicalMemory mem = new PhysicalMemory();
                         // For example, with RAM 8 the size must exceed 8 * 1024 + 1024 = 9216.
-                        bool Size = Convert.ToInt32(info.Size) > mem.RAM * 1024 + 1024;
+                        bool sizeFits = Convert.ToInt32(info.Size) > mem.RAM * 1024 + 1024;
 
                         ScewinManager.Instance.Scewin.GetValue("Intel(R) Rapid Start Technology", out string strCurrentString, "Intel(R) Rapid Start Technology", true);
                         EventLogManager.Instance.WriteEntry("strCurrentString=" + strCurrentString);
@@ -535,7 +535,7 @@ namespace SuperRAIDSvc
                         // way.
                         if (strCurrentString != "")
                         {
-                            if (Size)                            
+                            if (sizeFits)                          
                             {
                                 WriteValue("IRST", "Value", 1);
                                 EventLogManager.Instance.WriteEntry("MainService the ssd existed. info.Size=" + info.Size);
@@ -570,12 +570,12 @@ namespace SuperRAIDSvc
 
             // Runs after the loop, so a count of "1" or "0" overrides any ISRT value set above. A
             // missing key changes nothing.
-            string retString1 = GetString("Disk Drive", "Count", "");
-            if (retString1 == "1")
+            string diskCount = GetString("Disk Drive", "Count", "");
+            if (diskCount == "1")
             {
                 WriteValue("ISRT", "Value", 0);
             }
-            else if (retString1 == "0")
+            else if (diskCount == "0")
             {
                 WriteValue("ISRT", "Value", 0);
             }
