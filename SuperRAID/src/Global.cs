@@ -18,11 +18,11 @@ namespace SuperRAID
 		/// </summary>
 		public static void ChangeImage(Image image, Uri uri)
 		{
-			BitmapImage bitmapOver = new BitmapImage();
-			bitmapOver.BeginInit();
-			bitmapOver.UriSource = uri;
-			bitmapOver.EndInit();
-			image.Source = bitmapOver;
+			BitmapImage bitmap = new BitmapImage();
+			bitmap.BeginInit();
+			bitmap.UriSource = uri;
+			bitmap.EndInit();
+			image.Source = bitmap;
 		}
 
 		/// <summary>
@@ -32,9 +32,9 @@ namespace SuperRAID
 		/// </summary>
 		public static string GetManufacturer()
 		{
-			string[] aRequiredFields = new string[]{"Win32_ComputerSystem", "Win32_BaseBoard"};
-			for (int i = 0; i < aRequiredFields.Count(); i++) {
-				string wql = string.Format("SELECT * FROM {0}", aRequiredFields[i]);
+			string[] wmiClasses = new string[]{"Win32_ComputerSystem", "Win32_BaseBoard"};
+			for (int i = 0; i < wmiClasses.Count(); i++) {
+				string wql = string.Format("SELECT * FROM {0}", wmiClasses[i]);
 
 				WqlObjectQuery wmiQuery = new WqlObjectQuery(wql);
 				ManagementObjectSearcher query = new ManagementObjectSearcher( wmiQuery );
@@ -55,9 +55,9 @@ namespace SuperRAID
 		/// </summary>
 		public static string GetModel()
 		{
-			string[] aRequiredFields = new string[]{"Win32_ComputerSystem", "Win32_BaseBoard"};
-			for (int i = 0; i < aRequiredFields.Count(); i++) {
-				string wql = string.Format("SELECT * FROM {0}", aRequiredFields[i]);
+			string[] wmiClasses = new string[]{"Win32_ComputerSystem", "Win32_BaseBoard"};
+			for (int i = 0; i < wmiClasses.Count(); i++) {
+				string wql = string.Format("SELECT * FROM {0}", wmiClasses[i]);
 
 				WqlObjectQuery wmiQuery = new WqlObjectQuery(wql);
 				ManagementObjectSearcher query = new ManagementObjectSearcher( wmiQuery );
@@ -77,9 +77,9 @@ namespace SuperRAID
 		/// </summary>
 		public static int GetCPUFamily()
 		{
-			string[] aRequiredFields = new string[]{"Win32_Processor"};
-			for (int i = 0; i < aRequiredFields.Count(); i++) {
-				string wql = string.Format("SELECT * FROM {0}", aRequiredFields[i]);
+			string[] wmiClasses = new string[]{"Win32_Processor"};
+			for (int i = 0; i < wmiClasses.Count(); i++) {
+				string wql = string.Format("SELECT * FROM {0}", wmiClasses[i]);
 
 				WqlObjectQuery wmiQuery = new WqlObjectQuery(wql);
 				ManagementObjectSearcher query = new ManagementObjectSearcher( wmiQuery );

@@ -53,11 +53,11 @@ namespace SuperRAID
         /// </summary>
         private void InitializeRST()
         {
-            string manufaturer = Global.GetManufacturer();
+            string manufacturer = Global.GetManufacturer();
             string model = Global.GetModel();
             // These are exact, case-sensitive comparisons; any other manufacturer string is
             // rejected.
-            if(manufaturer != "PELRAVEL" && manufaturer != "SyvaNo")
+            if(manufacturer != "PELRAVEL" && manufacturer != "SyvaNo")
             {
                 MessageBox.Show("Not support this motherboard.");
                 this.Close();

@@ -96,16 +96,16 @@ namespace SuperRAID.Device
 				}
 			}
 
-			foreach (DiskInformation diskInfo1 in diskInfo)
+			foreach (DiskInformation listedDisk in diskInfo)
 			{
                 using (System.IO.FileStream fs = new System.IO.FileStream("script.txt", System.IO.FileMode.Create))
                 {
                     // The second non-empty token is the disk number, e.g. "Disk 1" gives "1".
-                    string[] vol = diskInfo1.Disk.Split(new char[] { ' ' });
-                    var v2 = from temp in vol where temp != "" select temp;
-                    string volumeNumber = v2.ElementAt<string>(1);
+                    string[] words = listedDisk.Disk.Split(new char[] { ' ' });
+                    var nonEmpty = from temp in words where temp != "" select temp;
+                    string diskNumber = nonEmpty.ElementAt<string>(1);
                     System.IO.StreamWriter sw = new System.IO.StreamWriter(fs, System.Text.Encoding.ASCII);
-                    sw.WriteLine(string.Format("SELECT DISK {0}", volumeNumber));
+                    sw.WriteLine(string.Format("SELECT DISK {0}", diskNumber));
                     sw.WriteLine("DETAIL DISK");
                     sw.Close();
                     DiskPart diskpart = new DiskPart();
@@ -137,12 +137,12 @@ namespace SuperRAID.Device
                             text = sr.ReadLine();
                         }
                         DiskInformation diskInformation = new DiskInformation();
-                        diskInformation.Disk = diskInfo1.Disk;
-                        diskInformation.Status = diskInfo1.Status;
-                        diskInformation.Size = diskInfo1.Size;
-                        diskInformation.Free = diskInfo1.Free;
-                        diskInformation.Dyn = diskInfo1.Dyn;
-                        diskInformation.Gpt = diskInfo1.Gpt;
+                        diskInformation.Disk = listedDisk.Disk;
+                        diskInformation.Status = listedDisk.Status;
+                        diskInformation.Size = listedDisk.Size;
+                        diskInformation.Free = listedDisk.Free;
+                        diskInformation.Dyn = listedDisk.Dyn;
+                        diskInformation.Gpt = listedDisk.Gpt;
                         diskInformation.Model = text;
                         _Items.Add(diskInformation);
                     }

@@ -17,16 +17,16 @@ namespace SuperRAID.Device
 		protected override void InitializeDisk()
 		{
 			HardDrive.Disk disk = new HardDrive.Disk();
-			foreach (HardDrive.Disk.DiskInformation disk1 in disk)
+			foreach (HardDrive.Disk.DiskInformation item in disk)
 			{
 				DiskInformation diskinfo = new DiskInformation();
-				diskinfo.Disk = disk1.Disk;
-				diskinfo.Status = disk1.Status;
-				diskinfo.Size = disk1.Size;
-				diskinfo.Free = disk1.Free;
-				diskinfo.Dyn = disk1.Dyn;
-				diskinfo.Gpt = disk1.Gpt;
-				diskinfo.Model = disk1.Model;
+				diskinfo.Disk = item.Disk;
+				diskinfo.Status = item.Status;
+				diskinfo.Size = item.Size;
+				diskinfo.Free = item.Free;
+				diskinfo.Dyn = item.Dyn;
+				diskinfo.Gpt = item.Gpt;
+				diskinfo.Model = item.Model;
 				_Items.Add(diskinfo);
 			}
 		}

@@ -1,5 +1,4 @@
 using System;
-using Utils = HardDrive;
 
 namespace SuperRAID.Device
 {
@@ -27,18 +26,18 @@ namespace SuperRAID.Device
             // The base constructor sets _DiskNumber and then calls this override, so it runs
             // before the Partition2 constructor body. Each HardDrive entry is copied field by
             // field so enumeration and Clean see the same struct as the base.
-            Utils.Partition partition;
-            PartitionInformation partition2;
+            HardDrive.Partition partition;
+            PartitionInformation info;
 
-            partition = new Utils.Partition(_DiskNumber);
-            foreach (Utils.Partition.PartitionInformation partitionItem in partition)
+            partition = new HardDrive.Partition(_DiskNumber);
+            foreach (HardDrive.Partition.PartitionInformation item in partition)
             {
-                partition2 = new PartitionInformation();
-                partition2.Partition = partitionItem.Partition;
-                partition2.Type = partitionItem.Type;
-                partition2.Size = partitionItem.Size;
-                partition2.Offset = partitionItem.Offset;
-                _Items.Add(partition2);
+                info = new PartitionInformation();
+                info.Partition = item.Partition;
+                info.Type = item.Type;
+                info.Size = item.Size;
+                info.Offset = item.Offset;
+                _Items.Add(info);
             }
         }
     }

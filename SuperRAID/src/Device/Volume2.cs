@@ -13,17 +13,17 @@ namespace SuperRAID.Device
 		protected override void InitializeVolume()
 		{
 			HardDrive.Volume volume = new HardDrive.VolumeFactory(_DiskNumber).CreateInstance();
-			foreach (HardDrive.Volume.VolumeInformation volume1 in volume)
+			foreach (HardDrive.Volume.VolumeInformation item in volume)
 			{
 				VolumeInformation info = new VolumeInformation();
-				info.Volume = volume1.Volume;
-				info.Ltr = volume1.Ltr;
-				info.Label = volume1.Label;
-				info.Fs = volume1.Fs;
-				info.Type = volume1.Type;
-				info.Size = volume1.Size;
-				info.Status = volume1.Status;
-				info.Info = volume1.Info;
+				info.Volume = item.Volume;
+				info.Ltr = item.Ltr;
+				info.Label = item.Label;
+				info.Fs = item.Fs;
+				info.Type = item.Type;
+				info.Size = item.Size;
+				info.Status = item.Status;
+				info.Info = item.Info;
 				_Items.Add(info);
 			}
 		}

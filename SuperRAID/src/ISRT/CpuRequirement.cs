@@ -94,18 +94,18 @@ namespace SuperRAID.ISRT
 					var BootIndex = ini.GetInt32("BootStartDiskId", "Index", -1);
 					var EnVolume = ini.GetString("BootStartDiskId", "BootVolumeName", "");
 
-					string acc = "-1", ssd2 = "-1";
+					string acc = "-1", ssdID = "-1";
 					try {
 						// The fifth comma-separated field is the id matched against CLI device
 						// IDs. A missing entry yields "-1", and a short entry leaves "-1" through
 						// the catch.
 						acc = ini.GetString("Disk Drive", BootIndex.ToString(), "0,0,-1,-1,-1").Split(',')[4];
-						ssd2 = ini.GetString("Disk Drive", SRTDisk.ToString(), "0,0,-1,-1,-1").Split(',')[4];
+						ssdID = ini.GetString("Disk Drive", SRTDisk.ToString(), "0,0,-1,-1,-1").Split(',')[4];
 					} catch {
 						// nothing
 					}
 					// With no SSD id there is nothing to cache on, so no command runs.
-					if (ssd2 == "-1") {
+					if (ssdID == "-1") {
 						return;
 					}
 
@@ -120,7 +120,7 @@ namespace SuperRAID.ISRT
 						{
 							// IDs are compared on their second '-'-separated field. IDs without a
 							// '-' are skipped.
-							if (rstitem.ID.Split('-')[1] == ssd2)
+							if (rstitem.ID.Split('-')[1] == ssdID)
 								Ssd = rstitem.ID;
 						} catch { }
 						try {
@@ -213,10 +213,10 @@ namespace SuperRAID.ISRT
 
 			// Volumes on the boot drive letter are kept. Of the rest, only those with empty Info
 			// are deleted.
-			var Volume2 = from obj in volume.Cast<Device.Volume.VolumeInformation>()
+			var otherVolumes = from obj in volume.Cast<Device.Volume.VolumeInformation>()
 						  where obj.Ltr != ltr select obj;
 
-			foreach (var item in Volume2) {
+			foreach (var item in otherVolumes) {
 				if (item.Info == "") {
 					arg = item.Volume.Split(' ');
 					value = from obj in arg where obj != "" select obj;

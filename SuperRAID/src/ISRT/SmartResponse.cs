@@ -36,7 +36,7 @@ namespace SuperRAID.ISRT
                         {
                             value = it.Current;
                             scewin.SetValue("Intel Rapid Storage Technology", value, "SATA Configuration", true, false);
-                            EventLogManager.Instance.WriteEntry("SmartResponse BiosEnable value=" + value.ToString());
+                            EventLogManager.Instance.WriteEntry("SmartResponse BiosEnable value=" + value);
                         }
                     }
                 }
@@ -97,19 +97,19 @@ namespace SuperRAID.ISRT
                         cli = new rstcli();
                         string ssdOrder = "";
                         string diskOrder = "";
-                        foreach (rstcli.DeviceInformation item2 in cli)
+                        foreach (rstcli.DeviceInformation device in cli)
                         {
                             try
                             {
                                 // The second '-'-separated part of each CLI id is compared; ids
                                 // without a '-' throw and are skipped.
-                                if (item2.ID.Split('-')[1] == ssdID)
+                                if (device.ID.Split('-')[1] == ssdID)
                                 {
-                                    ssdOrder = item2.ID;
+                                    ssdOrder = device.ID;
                                 }
-                                if (item2.ID.Split('-')[1] == bootDisk)
+                                if (device.ID.Split('-')[1] == bootDisk)
                                 {
-                                    diskOrder = item2.ID;
+                                    diskOrder = device.ID;
                                 }
                             }
                             catch
@@ -121,7 +121,7 @@ namespace SuperRAID.ISRT
                         // disk's device id.
                         if (bootindex != -1 && ssdOrder != "" && (bootvol != "" || diskOrder != ""))
                         {
-                            EventLogManager.Instance.WriteEntry("SmartResponse GuiEnable ssdID=" + ssdOrder.ToString() + ", diskID=" + diskOrder);
+                            EventLogManager.Instance.WriteEntry("SmartResponse GuiEnable ssdID=" + ssdOrder + ", diskID=" + diskOrder);
                             orders.Add(string.Format("--accelerate --createCache --SSD {0} --cache-size {1}", ssdOrder, cacheSize));
                             // A recorded boot volume name takes precedence over the disk id as the
                             // acceleration target.
@@ -146,15 +146,15 @@ namespace SuperRAID.ISRT
                         cli = new RAIDCFG();
                         int bootDisk = -1;
                         int ssdPort = -1;
-                        foreach (RAIDCFG.DiskStatus item2 in cli)
+                        foreach (RAIDCFG.DiskStatus disk in cli)
                         {
-                            if (item2.Model == item.Caption)
+                            if (disk.Model == item.Caption)
                             {
-                                bootDisk = item2.Port;
+                                bootDisk = disk.Port;
                             }
                             else
                             {
-                                ssdPort = item2.Port;
+                                ssdPort = disk.Port;
                             }
                         }
                         // With a 64 cache, a single command creates Volume_0000. Otherwise an 18.6
@@ -172,9 +172,9 @@ namespace SuperRAID.ISRT
                     }
                     // Run in order, because acceleration needs the cache created by the earlier
                     // commands.
-                    foreach (string item2 in orders)
+                    foreach (string order in orders)
                     {
-                        cli.Run(item2);
+                        cli.Run(order);
                     }
                 }
             }

@@ -69,9 +69,9 @@ namespace SuperRAID.ISRT
             int _SRTDisk = ini.GetInt32("SSDInfo", "SRTDisk", 0);
 
             SSDrive ssd = new SSDrive();
-            foreach (SSDrive.SsdInformation ssdinfo1 in ssd)
+            foreach (SSDrive.SsdInformation ssdinfo in ssd)
             {
-                if (ssdinfo1.Disk != _SRTDisk.ToString())
+                if (ssdinfo.Disk != _SRTDisk.ToString())
                 {
                     continue;
                 }
@@ -79,7 +79,7 @@ namespace SuperRAID.ISRT
                 // Size is divided by 1024 and rounded to one decimal, then Amount is subtracted.
                 // For example, 122880 gives 120.0, and with Amount 60 the remaining 60.0 is under
                 // 64, so "18.6" is passed.
-                double _SSDSize = Math.Round(Convert.ToDouble(ssdinfo1.Size) / 1024, 1);
+                double _SSDSize = Math.Round(Convert.ToDouble(ssdinfo.Size) / 1024, 1);
                 double _Storage = SettingsManager.Instance.Amount;
                 if ((_SSDSize - _Storage) < 64)
                 {
@@ -302,10 +302,10 @@ namespace SuperRAID.ISRT
                         Volume.VolumeInformation v = volumeNo.Last<Volume.VolumeInformation>();
 
                         string[] volParts = v.Volume.Split(new char[] { ' ' });
-                        var v2 = from temp in volParts where temp != "" select temp;
+                        var nonEmpty = from temp in volParts where temp != "" select temp;
                         // Takes the second non-empty token, e.g. "Volume 3" gives 3. A non-numeric
                         // token throws into the same catch.
-                        int volumeNumber = Convert.ToInt32(v2.ElementAt<string>(1));
+                        int volumeNumber = Convert.ToInt32(nonEmpty.ElementAt<string>(1));
 
                         using (FileStream fs = new FileStream("script.txt", FileMode.Create))
                         {
