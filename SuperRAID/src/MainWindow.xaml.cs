@@ -127,7 +127,7 @@ namespace SuperRAID
             }
 
             int chipset = iniFile.GetInt32("Chipset", "Value", 0);
-            if (chipset != 1)
+            if (chipset != Chipset.Intel)
             {
                 MessageBox.Show("This chipset can't be supported.", "Err");
                 this.Close();
@@ -302,15 +302,14 @@ namespace SuperRAID
 
             if(irst == true)
             {
-                bool? autoChecked = _autoChecked;
                 string cfgFile = String.Format("{0}\\SuperRAID.cfg",
                     SettingsManager.Instance.GetCurrentDirectory());
 
                 IniFile cfg = new IniFile(cfgFile);
                 // The Auto flag is written before the RAM check, so it stays in the file even when
                 // the check aborts.
-                cfg.WriteValue("RST", "Auto", (autoChecked == true) ? 1 : 0);
-                if (autoChecked == true)
+                cfg.WriteValue("RST", "Auto", _autoChecked ? 1 : 0);
+                if (_autoChecked)
                 {
                     // Automatic sizing needs a non-zero RAM entry; otherwise Apply stops before
                     // any mode change.
@@ -370,12 +369,12 @@ namespace SuperRAID
             // option counts as false.
             BitArray bits = new BitArray(16);
             bits.SetAll(false);
-            bits[0] = (irst == null) ? false : (bool)irst;
-            bits[1] = (isrt == null) ? false : (bool)isrt;
-            bits[2] = (isct == null) ? false : (bool)isct;
-            bits[8] = CheckRegIRST();
+            bits[(int)Item.RAPID_START] = irst == true;
+            bits[(int)Item.SMART_ACCELERATION] = isrt == true;
+            bits[2] = isct == true;
+            bits[(int)Item.RAPID_START_SHRINK] = CheckRegIRST();
             bits[9] = _fISCTSettings;
-            bits[12] = (isrt == null) ? false : (bool)isrt;
+            bits[12] = isrt == true;
 
             // The restart count is stored before setup runs.
             SetRestartCount();
@@ -391,9 +390,9 @@ namespace SuperRAID
         /// </summary>
         private void SetRestartCount()
         {
-            bool irst = (_chkIRST.IsChecked == null) ? false : (bool)_chkIRST.IsChecked;
-            bool isrt = (_chkISRT.IsChecked == null) ? false : (bool)_chkISRT.IsChecked;
-            bool isct = (_chkISCT.IsChecked == null) ? false : (bool)_chkISCT.IsChecked;
+            bool irst = _chkIRST.IsChecked == true;
+            bool isrt = _chkISRT.IsChecked == true;
+            bool isct = _chkISCT.IsChecked == true;
 
             SettingsManager.Instance.SetRestartCountDefault();
 
@@ -588,8 +587,7 @@ namespace SuperRAID
                     ((bool)_chkIRST.IsChecked) ? "InteRapidStart_unchecked.png"
                         : "InteRapidStart_checked.png");
                 Global.ChangeImage(chkIRST, new Uri(imgFile));
-                _chkIRST.IsChecked = (_chkIRST.IsChecked == null)
-                    ? null : !(bool)_chkIRST.IsChecked;
+                _chkIRST.IsChecked = !_chkIRST.IsChecked;
 
                 // Checking IRST opens the ShrinkSsd dialog. Cancelling reverts IRST to unchecked
                 // and turns automatic sizing off.
@@ -645,8 +643,7 @@ namespace SuperRAID
                     ((bool)_chkISRT.IsChecked) ? "IntelSmartResponse_unchecked.png"
                         : "IntelSmartResponse_checked.png");
                 Global.ChangeImage(chkISRT, new Uri(imgFile));
-                _chkISRT.IsChecked = (_chkISRT.IsChecked == null)
-                    ? null : !(bool)_chkISRT.IsChecked;
+                _chkISRT.IsChecked = !_chkISRT.IsChecked;
 
                 // This mirrors the IRST handler: an unavailable IRST option is left as it is.
                 if (!_fIRSTInstalled && _ssdSize <= 20 && _chkIRST.IsEnabled)
@@ -676,8 +673,7 @@ namespace SuperRAID
                     ((bool)_chkISCT.IsChecked) ? "IntelSmartConnect_unchecked.png"
                         : "IntelSmartConnect_checked.png");
                 Global.ChangeImage(chkISCT, new Uri(imgFile));
-                _chkISCT.IsChecked = (_chkISCT.IsChecked == null)
-                    ? null : !(bool)_chkISCT.IsChecked;
+                _chkISCT.IsChecked = !_chkISCT.IsChecked;
             }
         }
     }

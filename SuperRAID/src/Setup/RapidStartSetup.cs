@@ -14,7 +14,7 @@ namespace SuperRAID.Setup
     {
         public void Run(object sender, SetupEventArgs e)
         {
-            if (e.Value.Get(0) == false)
+            if (e.Value.Get((int)Item.RAPID_START) == false)
                 return;
 
             // Only the first byte is used. The switch reads its upper four bits as a state code,
@@ -29,7 +29,7 @@ namespace SuperRAID.Setup
                     case 0x0:
                         RapidStartTiny rst = new RapidStartTiny();
                         rst.BiosEnable(null);
-                        e.Value.Set(11, true); // operating OCL
+                        e.Value.Set((int)Item.SMART_ANALYZER, true); // operating OCL
                         break;
                     case 0x2:
                         // This TimeSpan counts 10 * 1000 ticks of 100 ns each, which is 1 ms.
@@ -62,7 +62,7 @@ namespace SuperRAID.Setup
                         } while (_install.WaitOne(150) == false);
                         // Clear bit 0 and reset the restart count before restarting, because the
                         // restart ends this run.
-                        e.Value.Set(0, false);
+                        e.Value.Set((int)Item.RAPID_START, false);
                         SettingsManager.Instance.SetRestartCountDefault();
                         Common.OperatingSystem.Restart();
                         break;
@@ -78,7 +78,7 @@ namespace SuperRAID.Setup
                         {
                             RapidStartTiny rst = new RapidStartTiny();
                             rst.BiosEnable(null);
-                            e.Value.Set(11, true); // operating OCL
+                            e.Value.Set((int)Item.SMART_ANALYZER, true); // operating OCL
                             break;
                         }
                     case 0x1:
@@ -111,7 +111,7 @@ namespace SuperRAID.Setup
                         }
                     // With bit 0 cleared, a later call with this value returns at the top.
                     case 0x4:
-                        e.Value.Set(0, false);
+                        e.Value.Set((int)Item.RAPID_START, false);
                         break;
                     // Code 0x3 takes no action, the same as unlisted codes.
                     case 0x3:

@@ -64,7 +64,7 @@ namespace SuperRAID.Setup
 
 			do {
 				a = Math.DivRem(a, 2, out rem);
-				bits.Set(i++, (rem == 1) ? true : false);
+				bits.Set(i++, rem == 1);
 			} while (a != 0);
 		}
 
@@ -94,7 +94,7 @@ namespace SuperRAID.Setup
 			if ((array[0] & 0xF0) == 0) {
 				// SetSataMode is evaluated first, so it runs even when bit 11 is set. Bit 11
 				// forces the flush even if the mode did not change.
-				if (SetSataMode(null, bits) || bits.Get(11)) {
+				if (SetSataMode(null, bits) || bits.Get((int)Item.SMART_ANALYZER)) {
 					//如果有变化
 
 					act = new Action(() =>
@@ -172,12 +172,12 @@ namespace SuperRAID.Setup
 		/// </summary>
 		private bool SetSataMode(Scewin scewin, System.Collections.BitArray bits)
 		{
-			if (!(bits.Get(0) || bits.Get(1)))
+			if (!(bits.Get((int)Item.RAPID_START) || bits.Get((int)Item.SMART_ACCELERATION)))
 				return false;
 
 			SataMode mode;
 
-			if (bits.Get(1)) {
+			if (bits.Get((int)Item.SMART_ACCELERATION)) {
 				mode = SataMode.RAID;
 			} else {
 				mode = SataMode.AHCI;

@@ -25,7 +25,7 @@ namespace SuperRAID.Setup
             {
                 SmartConnect isct = new SmartConnectTiny();
                 isct.BiosEnable(null);
-                e.Value.Set(11, true); // flush the BIOS settings
+                e.Value.Set((int)Item.SMART_ANALYZER, true); // flush the BIOS settings
                 return;
             }
 

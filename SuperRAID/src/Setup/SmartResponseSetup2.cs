@@ -21,7 +21,7 @@ namespace SuperRAID.Setup
         /// </summary>
         public void Run(object sender, SetupEventArgs e)
         {
-            if (!e.Value.Get(1))
+            if (!e.Value.Get((int)Item.SMART_ACCELERATION))
             {
                 return;
             }
@@ -54,7 +54,7 @@ namespace SuperRAID.Setup
                             System.Threading.Thread.Sleep(new System.TimeSpan(0, 0, 0, 3, 0));
                             sc.Execute(ServiceCommand.RunOnceSetupRST);
                         }
-                        e.Value.Set(11, true);
+                        e.Value.Set((int)Item.SMART_ANALYZER, true);
                         e.Value.Set(13, true);
                     }
                     break;
@@ -77,7 +77,7 @@ namespace SuperRAID.Setup
                             } while (!sd.WaitOne(150));
 
                             // Bit 8 adds the shrink step after a 15-second pause.
-                            if (e.Value.Get(8))
+                            if (e.Value.Get((int)Item.RAPID_START_SHRINK))
                             {
                                 System.Threading.Thread.Sleep(new System.TimeSpan(0, 0, 0, 15, 0));
                                 RapidStart rs = new RapidStartTiny();
@@ -90,12 +90,12 @@ namespace SuperRAID.Setup
                             }
                             // Bit 1 is cleared on success and on any exception, so this stage does
                             // not run again.
-                            e.Value.Set(1, false);
+                            e.Value.Set((int)Item.SMART_ACCELERATION, false);
                         }
                     }
                     catch (Exception)
                     {
-                        e.Value.Set(1, false);
+                        e.Value.Set((int)Item.SMART_ACCELERATION, false);
                     }
                     break;
 
@@ -117,7 +117,7 @@ namespace SuperRAID.Setup
                             Application.DoEvents();
                         } while (!sd.WaitOne(150));
 
-                        if (e.Value.Get(8))
+                        if (e.Value.Get((int)Item.RAPID_START_SHRINK))
                         {
                             System.Threading.Thread.Sleep(new System.TimeSpan(0, 0, 0, 3, 500));
                             RapidStart rs = new RapidStartTiny();
@@ -140,7 +140,7 @@ namespace SuperRAID.Setup
                     break;
 
                 case 4:
-                    e.Value.Set(1, false);
+                    e.Value.Set((int)Item.SMART_ACCELERATION, false);
                     break;
 
                 default:
