@@ -8,7 +8,7 @@ namespace SuperRAID.Common
         {
             Process[] processes = Process.GetProcessesByName(processName);
             // A running copy counts itself, so true means no second copy is running.
-            return (processes.Length < 2) ? true : false;
+            return processes.Length < 2;
         }
 
         public static bool IsProcessing(ProcessCheckRange type)

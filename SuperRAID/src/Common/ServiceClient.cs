@@ -40,60 +40,11 @@ namespace SuperRAID.Common
             //Log who call me
             EventLogManager.Instance.WriteEntry(command.ToString());
 
-            // Every command is sent: the listed ones by their own case, any other by the default
-            // case. The log entry is written before sending, so it appears even if the send
-            // throws.
-            switch (command)
-            {
-                case ServiceCommand.RSTEnable:
-                    // ExecuteCommand throws InvalidOperationException when the service is missing
-                    // or not running. The service control manager only passes on custom codes from
-                    // 128 to 255, so ServiceCommand values have to stay in that range.
-                    _serviceController.ExecuteCommand((int)ServiceCommand.RSTEnable);
-                    break;
-                case ServiceCommand.RSTDriver:
-                    _serviceController.ExecuteCommand((int)ServiceCommand.RSTDriver);
-                    break;
-
-                case ServiceCommand.RSTShrink:
-                    _serviceController.ExecuteCommand((int)ServiceCommand.RSTShrink);
-                    break;
-
-                case ServiceCommand.RAIDEnable:
-                    _serviceController.ExecuteCommand((int)ServiceCommand.RAIDEnable);
-                    break;
-
-                case ServiceCommand.RAIDDisable:
-                    _serviceController.ExecuteCommand((int)ServiceCommand.RAIDDisable);
-                    break;
-
-                case ServiceCommand.ISRTEnable:
-                    _serviceController.ExecuteCommand((int)ServiceCommand.ISRTEnable);
-                    break;
-
-                case ServiceCommand.ISRTDisable:
-                    _serviceController.ExecuteCommand((int)ServiceCommand.ISRTDisable);
-                    break;
-
-                //int 型要做 cast。  
-                case ServiceCommand.DeleteBIOSStatus:
-                    _serviceController.ExecuteCommand((int)ServiceCommand.DeleteBIOSStatus);
-                    break;
-
-                //int 型要做 cast。  
-                case ServiceCommand.DeleteShrinkIni:
-                    _serviceController.ExecuteCommand((int)ServiceCommand.DeleteShrinkIni);
-                    break;
-
-                //int 型要做 cast。  
-                case ServiceCommand.CheckSystemIntegrity:
-                    _serviceController.ExecuteCommand((int)ServiceCommand.CheckSystemIntegrity);
-                    break;
-
-                default:
-                    _serviceController.ExecuteCommand((int)command);
-                    break;
-            }
+            // The log entry is written before sending, so it appears even if the send throws.
+            // ExecuteCommand throws InvalidOperationException when the service is missing or not
+            // running. The service control manager only passes on custom codes from 128 to 255,
+            // so ServiceCommand values have to stay in that range.
+            _serviceController.ExecuteCommand((int)command);
         }
     }
 }

@@ -312,7 +312,7 @@ namespace SuperRAID.ISRT
             {
                 try
                 {
-                    return ((DeviceInformation)_DeviceInfo[_Position]);
+                    return _DeviceInfo[_Position];
                 }
                 catch (ArgumentOutOfRangeException)
                 {
