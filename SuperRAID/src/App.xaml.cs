@@ -133,7 +133,7 @@ namespace SuperRAID
             SettingsManager.Instance.Save();
             SettingsManager.Instance.Dispose();
 
-            // Failure to stop Acorn is only logged, and Clearn always runs, so exit still reaches
+            // Failure to stop Acorn is only logged, and Clean always runs, so exit still reaches
             // base.OnExit.
             try
             {
@@ -147,7 +147,7 @@ namespace SuperRAID
             }
             finally
             {
-                Acorn.Clearn();
+                Acorn.Clean();
             }
 
             _mutex.Close();

@@ -21,7 +21,7 @@ namespace SuperRAID.Common
             return _Process == null || _Process.WaitForExit(milliseconds);
         }
 
-        public static void Clearn()
+        public static void Clean()
         {
             if (_Process != null)
                 _Process.Dispose();

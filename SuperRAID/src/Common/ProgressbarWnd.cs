@@ -44,11 +44,11 @@ namespace SuperRAID.Common
                 _window.labelMessage.Content = message;
                 return;
             }
-            Action<string> docDelegate = (msg) =>
+            Action<string> setLabel = (msg) =>
             {
                 _window.labelMessage.Content = msg;
             };
-            _window.labelMessage.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, docDelegate, message);
+            _window.labelMessage.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, setLabel, message);
         }
 
         public void SetRestartNumber(int number)
@@ -58,11 +58,11 @@ namespace SuperRAID.Common
                 _window.labelCount.Content = number;
                 return;
             }
-            Action<int> docDelegate = (n) =>
+            Action<int> setLabel = (n) =>
             {
                 _window.labelCount.Content = n;
             };
-            _window.labelCount.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, docDelegate, number);
+            _window.labelCount.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, setLabel, number);
         }
     }
 }

@@ -22,8 +22,8 @@ namespace SuperRAID.Common
 
         public virtual void RunOnce(object value)
         {
-            const string model = @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce";
-            string subKey = model;
+            const string runOnceKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce";
+            string subKey = runOnceKey;
             // Under WOW64 the entry goes to the 32-bit view's RunOnce key.
             if (OsVersion.IsWow64())
             {

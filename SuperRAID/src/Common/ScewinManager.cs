@@ -15,7 +15,7 @@ namespace SuperRAID.Common
 
         #endregion
 
-        #region Constractor
+        #region Constructor
 
         public ScewinManager()
         {
