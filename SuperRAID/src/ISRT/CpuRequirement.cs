@@ -30,20 +30,20 @@ namespace SuperRAID.ISRT
 
 		public override void BiosEnable(Scewin scewin)
 		{
-			string v;
-			var value = scewin.GetValue("Intel Rapid Storage Technology", out v, "SATA Configuration", true, false);
+			string value;
+			var options = scewin.GetValue("Intel Rapid Storage Technology", out value, "SATA Configuration", true, false);
 
 			var configure = new SataConfigure();
-			if (configure.CurrentMode != "RAID Mode" || v != "RSTe 3.50")
+			if (configure.CurrentMode != "RAID Mode" || value != "RSTe 3.50")
 			{
 				// The short "RSTe 3.5" spelling is left untouched. Any other value outside RAID
 				// mode or other than "RSTe 3.50" is replaced below.
-				if (v == "RSTe 3.5")		// v == "RSTe 3.5"
+				if (value == "RSTe 3.5")		// value == "RSTe 3.5"
 					return;
 
 				// Picks the first listed option that is neither 3.5 spelling. If none remains,
 				// nothing is written.
-				var newMode = from item in value
+				var newMode = from item in options
 								where item != "RSTe 3.50"
 								where item != "RSTe 3.5"
 								select item;
@@ -51,8 +51,8 @@ namespace SuperRAID.ISRT
 				var enumerator = newMode.GetEnumerator();
 				if (enumerator.MoveNext())
 				{
-					v = enumerator.Current;
-					scewin.SetValue("Intel Rapid Storage Technology", v, "SATA Configuration", true, false);
+					value = enumerator.Current;
+					scewin.SetValue("Intel Rapid Storage Technology", value, "SATA Configuration", true, false);
 				}
 			}
 		}

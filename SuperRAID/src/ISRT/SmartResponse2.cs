@@ -26,33 +26,33 @@ namespace SuperRAID.ISRT
             string strBaseBoardProduct = SuperRAID.WMI.Wmi.getBaseBoardProduct();
             if (strBaseBoardProduct.IndexOf("X79") != -1)
             {
-                string _title;
-                string[] _content = scewin.GetValue("Intel Rapid Storage Technology", out _title, "SATA Configuration", true, false);
+                string value;
+                string[] options = scewin.GetValue("Intel Rapid Storage Technology", out value, "SATA Configuration", true, false);
                 SataConfigure configure = new SataConfigure();
                 // Nothing changes in RAID mode with the first excluded option current, or when the
                 // second is current. Otherwise the first option that is neither is written and
                 // logged.
-                if (configure.CurrentMode == "RAID Mode" && _title == "RSTe 3.50")
+                if (configure.CurrentMode == "RAID Mode" && value == "RSTe 3.50")
                 {
 
                 }
-                else if (_title == "RSTe 3.5")
+                else if (value == "RSTe 3.5")
                 {
                     return;
                 }
                 else
                 {
-                    var selction = from item in _content
+                    var selection = from item in options
                                    where item != "RSTe 3.50" && item != "RSTe 3.5"
                                    select item;
                     // If the list holds only the two excluded options, nothing is set.
-                    IEnumerator<string> iselection = selction.GetEnumerator();
+                    IEnumerator<string> iselection = selection.GetEnumerator();
                     if (iselection.MoveNext())
                     {
-                        _title = iselection.Current;
-                        scewin.SetValue("Intel Rapid Storage Technology", _title, "SATA Configuration", true, false);
+                        value = iselection.Current;
+                        scewin.SetValue("Intel Rapid Storage Technology", value, "SATA Configuration", true, false);
 
-                        EventLogManager.Instance.WriteEntry("SmartResponse2 BiosEnable value=" + _title.ToString());
+                        EventLogManager.Instance.WriteEntry("SmartResponse2 BiosEnable value=" + value);
                     }
                 }
             }
@@ -80,8 +80,8 @@ namespace SuperRAID.ISRT
                 // For example, 122880 gives 120.0, and with Amount 60 the remaining 60.0 is under
                 // 64, so "18.6" is passed.
                 double _SSDSize = Math.Round(Convert.ToDouble(ssdinfo.Size) / 1024, 1);
-                double _Storage = SettingsManager.Instance.Amount;
-                if ((_SSDSize - _Storage) < 64)
+                double amount = SettingsManager.Instance.Amount;
+                if ((_SSDSize - amount) < 64)
                 {
                     cache_size = "18.6";
                 }
@@ -122,7 +122,6 @@ namespace SuperRAID.ISRT
 
 
 
-                string rstCliPath = string.Format(@"{0}", path);
                 // A missing boot index stays -1 and skips acceleration below.
                 int _BootDriveDisk = ini.GetInt32("BootStartDiskId", "Index", -1);
                 string _vName = ini.GetString("BootStartDiskId", "BootVolumeName", "");
@@ -146,7 +145,7 @@ namespace SuperRAID.ISRT
                     return;
                 }
 
-                CommandLine cli = new rstcli2(rstCliPath);
+                CommandLine cli = new rstcli2(path);
 
                 string _SSDDeviceID = "";
                 string _DiskDeviceID = "";
@@ -191,7 +190,7 @@ namespace SuperRAID.ISRT
                             cli.Run(string.Format("--accelerate --setAccelConfig --disk-to-accel {0} --mode enhanced", _DiskDeviceID));
                         }
 
-                        EventLogManager.Instance.WriteEntry("SmartResponse2 GuiEnable diskID=" + _DiskDeviceID.ToString());
+                        EventLogManager.Instance.WriteEntry("SmartResponse2 GuiEnable diskID=" + _DiskDeviceID);
                         System.Threading.Thread.Sleep(new System.TimeSpan(0, 0, 0, 2, 0));
                     }
                     else
@@ -208,7 +207,7 @@ namespace SuperRAID.ISRT
                             cli.Run(string.Format("--accelerate --setAccelConfig --disk-to-accel {0} --mode enhanced", _DiskDeviceID));
                         }
                         System.Threading.Thread.Sleep(new System.TimeSpan(0, 0, 0, 4, 0));
-                        EventLogManager.Instance.WriteEntry("SmartResponse2 GuiEnable diskID=" + _DiskDeviceID.ToString() + ",ssdID=" + _SSDDeviceID.ToString());
+                        EventLogManager.Instance.WriteEntry("SmartResponse2 GuiEnable diskID=" + _DiskDeviceID + ",ssdID=" + _SSDDeviceID);
                     }
                 }
             }
@@ -257,7 +256,7 @@ namespace SuperRAID.ISRT
 
 
 
-            EventLogManager.Instance.WriteEntry("SmartResponse2 Install filename=" + path.ToString());
+            EventLogManager.Instance.WriteEntry("SmartResponse2 Install filename=" + path);
 
             ProcessStartInfo info = new ProcessStartInfo();
             info.FileName = path;
@@ -294,12 +293,12 @@ namespace SuperRAID.ISRT
                     {
                         // The last volume that is neither System nor Hidden is shrunk. If there is
                         // none, Last throws and the empty catch skips the shrink.
-                        var volumeNo = from vol in volume.Cast<Volume.VolumeInformation>()
+                        var dataVolumes = from vol in volume.Cast<Volume.VolumeInformation>()
                                        where vol.Info != "System" &&
                                        vol.Info != "Hidden"
                                        select vol;
 
-                        Volume.VolumeInformation v = volumeNo.Last<Volume.VolumeInformation>();
+                        Volume.VolumeInformation v = dataVolumes.Last<Volume.VolumeInformation>();
 
                         string[] volParts = v.Volume.Split(new char[] { ' ' });
                         var nonEmpty = from temp in volParts where temp != "" select temp;
