@@ -120,7 +120,6 @@ namespace SuperRAID.Common
                 result = RegQueryValueEx(hkey, inPropertyName, 0, ref pKind, valData, ref iValLength);
                 if (result != 0)
                 {
-                    int error = Marshal.GetLastWin32Error();
                     return null;
                 }
                 else
@@ -179,7 +178,6 @@ namespace SuperRAID.Common
                     result = RegQueryValueEx(hkey, valName, 0, ref pKind, valData, ref iValLength);
                     if (result != 0)
                     {
-                        int error = Marshal.GetLastWin32Error();
                         return null;
                     }
                     switch (pKind)
@@ -191,10 +189,6 @@ namespace SuperRAID.Common
                         case RegistryValueKind.QWord:
                             return Marshal.ReadInt64(valData);
                     }
-                }
-                else
-                {
-                    int error = Marshal.GetLastWin32Error();
                 }
             }
             finally
@@ -267,7 +261,6 @@ namespace SuperRAID.Common
                     result = RegSetValueEx(hkey, valName, 0, type, valData, valsize);
                     if (result != 0)
                     {
-                        int error = Marshal.GetLastWin32Error();
                         return false;
                     }
                     else
@@ -277,7 +270,6 @@ namespace SuperRAID.Common
                 }
                 else
                 {
-                    int error = Marshal.GetLastWin32Error();
                     return false;
                 }
             }
