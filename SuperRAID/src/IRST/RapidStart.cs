@@ -166,10 +166,7 @@ namespace SuperRAID.IRST
 					IEnumerable<string> query = from word in words
 															where word.ToLower() != ""
 															select word;
-					string tmp = query.ElementAt(1);
-					int result = Convert.ToInt32(tmp);
-
-					return result;
+					return Convert.ToInt32(query.ElementAt(1));
 				}
 			}
 
@@ -272,8 +269,7 @@ namespace SuperRAID.IRST
 														 where word.ToLower() != ""
 														 select word;
 
-					string tmp = query.ElementAt(1);
-					diskNumber = Convert.ToInt32(tmp);
+					diskNumber = Convert.ToInt32(query.ElementAt(1));
 				}
 			}
 
